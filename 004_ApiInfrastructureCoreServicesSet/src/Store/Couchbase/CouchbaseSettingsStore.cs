@@ -1,0 +1,54 @@
+using Couchbase;
+using Microsoft.Extensions.Options;
+
+namespace Api.Infrastructure.CoreServices.Settings.Store.Couchbase;
+
+/// <summary>
+/// Couchbase-backed store; each key is one document id in the configured collection.
+/// </summary>
+public class CouchbaseSettingsStore : ISettingsStore
+{
+  private readonly IOptions<CouchbaseSettingsStoreOptions> _options;
+
+  public CouchbaseSettingsStore(IOptions<CouchbaseSettingsStoreOptions> options)
+  {
+    _options = options;
+  }
+
+  public async Task<string> GetValue(string key)
+  {
+    var result = await (await GetCollection()).GetAsync(key);
+    return result.ContentAs<string>();
+  }
+
+  /// <summary>
+  /// Connects to the cluster again on every call, and nothing here disposes the connection.
+  /// </summary>
+  private async Task<global::Couchbase.KeyValue.ICouchbaseCollection> GetCollection()
+  {
+    string s = _options.Value.IsSecure ? "s" : string.Empty;
+    var cluster = await Cluster.ConnectAsync($"couchbase{s}://{_options.Value.Host}", _options.Value.UserName, _options.Value.Password);
+    var bucket = await cluster.BucketAsync(_options.Value.Bucket);
+    var scope = await bucket.ScopeAsync(_options.Value.Scope);
+    var collection = await scope.CollectionAsync(_options.Value.Collection);
+    return collection;
+  }
+  public async Task SetValue(string key, string value)
+  {
+    // Upsert creates the document or overwrites it, so a set never fails just because the key
+    // already exists.
+    await (await GetCollection()).UpsertAsync(key, value);
+  }
+
+  public async Task<T> GetValue<T>(string key)
+  {
+    var collection = await GetCollection();
+    var result = await collection.GetAsync(key);
+    return result.ContentAs<T>();
+  }
+
+  public async Task SetValue<T>(string key, T value)
+  {
+    await (await GetCollection()).UpsertAsync(key, value);
+  }
+}

@@ -1,0 +1,82 @@
+using App.Notification;
+using Persian.Plus;
+using Api.Infrastructure.Database.EntityFrameworkCore;
+using Api.Infrastructure.Helpers.IbanNumber;
+using Newtonsoft.Json;
+using Caldato.Client.Cartable.App.App.Services.Reports;
+
+namespace Caldato.Client.Cartable.App.App.Models
+{
+    /// <summary>
+    /// Lifecycle events for orders, cartables and transactions. Stored or exchanged numbers must
+    /// not be renumbered.
+    /// </summary>
+    public enum EventType
+    {
+        /// <summary>
+        /// The numbers have gaps, such as 6 to 8, 27 to 29 and 41 to 44. A new member must not
+        /// reuse a number that has a different meaning elsewhere.
+        /// </summary>
+        UNKNOWN = -1,
+        ORDER_CREATED = 0,
+        ORDER_BULKING = 1,
+        ORDER_BULKED = 2,
+        ORDER_CONFIRM_REQUESTED = 3,
+        ORDER_VALIDATION_FAILED = 4,
+        ORDER_VALIDATION_PASSED = 5,
+        ORDER_CONFIRMATION_FAILED = 9,
+        ORDER_CONFIRMED = 10,
+        CARTABLE_CREATION_FAILED = 11,
+        CARTABLE_CREATED = 12,
+        CARTABLE_ASSIGNED = 13,
+        CARTABLE_ASSIGNMENT_FAILED = 14,
+        CARTABLE_PARTIALLY_APPROVED = 15,
+        CARTABLE_APPROVED = 16,
+        CARTABLE_CANCELLED = 17,
+        CARTABLE_DENIED = 18,
+        CARTABLE_UNSUCCESSFUL = 19,
+        CARTABLE_EXPIRED = 20,
+        CARTABLE_IN_PROGRESS = 21,
+        CARTABLE_EXECUTED_SUCCESSFULLY = 22,
+        CARTABLE_DONE = 23,
+        CARTABLE_EXECUTION_ORDERED = 24,
+        ORDER_EVENT_PERSISTED = 25,
+        ORDER_EVENT_NOT_PERSISTED = 26,
+        TRANSACTION_RECEIVED = 30,
+        TRANSACTION_READY_TO_PROCESS = 31,
+        TRANSACTION_TRANSFERRED = 32,
+        TRANSACTION_FAILED = 33,
+        TRANSACTION_SUSPENDED = 34,
+        TRANSACTION_SETTLED = 35,
+        TRANSACTION_SETTLEMENT_FAILED = 36,
+        TRANSACTION_REVERSED = 37,
+        TRANSACTION_REJECTED = 38,
+        TRANSACTION_FAILED_TO_QUEUED = 39,
+        TRANSACTION_REVERSE_FAILED = 40,
+        ORDER_ACCOUNT_DEBITED_SUCCESSFULLY = 45,
+        ORDER_ACCOUNT_DEBITED_FAILED = 46,
+        /// <summary>
+        /// Values 47 to 49 appear here but not in Services.Reports.EventType. Value 6 appears there
+        /// but not here.
+        /// </summary>
+        ORDER_SCHEDULING_FAILED = 47,
+        ORDER_SCHEDULED_SUCCESSFULLY = 48,
+        ORDER_INITIAL_WITHDRAW_INPROGRESS = 49,
+        ORDER_PROCESSING_STARTED = 50,
+        ORDER_PROCESSING_STOPPED = 51,
+        ORDER_PROCESSING_RESUMED = 52,
+        ORDER_ENQUEUEING_MISSED = 53,
+        ORDER_PROCESSING_TERMINATED = 55,
+        ORDER_DELETED = 100,
+        EVENT_DONE = 101,
+    }
+
+
+    /// <summary>
+    /// Events carry a payload that has a string identifier.
+    /// </summary>
+    public interface IEventPayload
+    {
+        public string Id { get; }
+    }
+}

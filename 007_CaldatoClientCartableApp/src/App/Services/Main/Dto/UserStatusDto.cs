@@ -1,0 +1,6 @@
+namespace Caldato.Client.Cartable.App.App.Services.Main.Dto;
+
+public class UserStatusDto
+{
+    public bool IsEnabled { get; set; }
+}
