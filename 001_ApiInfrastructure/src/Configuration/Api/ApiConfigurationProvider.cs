@@ -46,7 +46,7 @@ public class ApiConfigurationProvider : ConfigurationProvider, IDisposable
 
             // Avoid deadlocking when loading configuration
             var item = Task.Run(() => httpClient.GetTypedAsync<ConfigurationItem>(
-                    dataAsKeyValuePair: false, enforceSuccess: true))
+                    "", throwOnUnsuccessfullResult: true))
                 .Result;
 
             var final = string.Empty;

@@ -1,4 +1,3 @@
-using Api.Infrastructure.Security.Auth.Core.Contracts;
 using Microsoft.AspNetCore.Http;
 using System.Collections.Generic;
 using System.Linq;

@@ -204,7 +204,7 @@ namespace Api.Infrastructure.Security.Features.Core
       {
         // The allowed list is passed as a constructor argument; an empty or null list skips the
         // middleware entirely rather than blocking everyone.
-        app.UseMiddleware<IpRestrictionMiddleware>(securitySettings.AllowedIps);
+        app.UseMiddleware<IpRestrictionMiddleware>((object)securitySettings.AllowedIps);
       }
 
       // country bases restrictions
@@ -212,7 +212,7 @@ namespace Api.Infrastructure.Security.Features.Core
       {
         // Country checks run after the IP check, so a request must pass both when both lists are
         // set.
-        app.UseMiddleware<CountryRestrictionMiddleware>(securitySettings.AllowedCountries);
+        app.UseMiddleware<CountryRestrictionMiddleware>((object)securitySettings.AllowedCountries);
       }
 
       // Order matters: rate limiting runs before the IP and country checks, so blocked addresses
