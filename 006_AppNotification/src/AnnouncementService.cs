@@ -96,7 +96,7 @@ public class AnnouncementService: IAnnouncementService
     /// Only items already due (PublishDate at or before now) and published are returned; "after"
     /// filters on CreatedOn, not PublishDate, and null means no lower bound.
     /// </summary>
-    public IQueryable<AnnouncementDto> GetAnnouncementsFor(string subject, string subjectId, DateTime? after = null)
+    public IQueryable<AnnouncementDto> GetAnnouncementsFor(string? subject = null, string? subjectId = null, DateTime? after = null)
     {
         var afterDate = after ?? DateTime.MinValue;
         var now = DateTime.Now;

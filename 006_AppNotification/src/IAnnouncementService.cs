@@ -37,7 +37,7 @@ namespace App.Notification
 		/// Returns a query, so filtering and paging run in the database when enumerated; after is
 		/// optional.
 		/// </summary>
-		IQueryable<AnnouncementDto> GetAnnouncementsFor(string subject, string subjectId, DateTime? after = null);
+		IQueryable<AnnouncementDto> GetAnnouncementsFor(string subject = null, string subjectId = null, DateTime? after = null);
 		
 		/// <summary>
 		/// Takes the same arguments as GetAnnouncementsFor, so counts match that listing.

@@ -2,7 +2,6 @@ using System;
 using Api.Infrastructure.Data.EntityFramework.Core;
 using Api.Infrastructure.Security.Auth;
 using App.Notification.Entities;
-using App.Notification.Store.Ef.Configurations;
 using Microsoft.EntityFrameworkCore;
 
 namespace App.Notification.Store.Ef;
