@@ -88,8 +88,7 @@ namespace DevExpress.XtraReports.UI
                     var xFont = new XFont(font.Name, font.Size, XFontStyle.Regular, new XPdfFontOptions(PdfFontEncoding.Unicode));
                     var box = new XRect(Points(Margin + control.LocationF.X), Points(Margin + control.LocationF.Y),
                         Points(control.SizeF.Width), Points(control.SizeF.Height));
-                    var rightToLeft = text.Any(IsRightToLeft);
-                    graphics.DrawString(Visual(text), xFont, XBrushes.Black, box, rightToLeft ? XStringFormats.TopRight : XStringFormats.TopLeft);
+                    graphics.DrawString(Visual(text), xFont, XBrushes.Black, box, IsRightToLeftLine(text) ? XStringFormats.TopRight : XStringFormats.TopLeft);
                 }
             }
             document.Save(stream, false);
@@ -117,15 +116,18 @@ namespace DevExpress.XtraReports.UI
 
         private static bool IsRightToLeft(char c) => c is >= '\u0590' and <= '\u08FF' or >= '\uFB1D' and <= '\uFDFF' or >= '\uFE70' and <= '\uFEFF';
 
+        // The line's direction is that of its first letter.
+        private static bool IsRightToLeftLine(string text) => text.FirstOrDefault(c => IsRightToLeft(c) || char.IsLetter(c)) is var c && IsRightToLeft(c);
+
         // Logical to visual order (the PDF places glyphs left to right): runs of right-to-left letters are reversed,
-        // and in a right-to-left line the order of the runs too. Neutral characters take the direction of the letters
-        // on both sides, else the line's.
+        // and in a right-to-left line the order of the runs too. Digits run left to right; other characters take the
+        // direction of the runs on both sides, else the line's.
         private static string Visual(string text)
         {
             if (!text.Any(IsRightToLeft))
                 return text;
             var rtl = text.Select(c => IsRightToLeft(c) ? (bool?)true : char.IsLetterOrDigit(c) ? false : null).ToArray();
-            var lineRtl = rtl.First(d => d != null).Value;
+            var lineRtl = IsRightToLeftLine(text);
             for (var i = 0; i < rtl.Length; i++)
             {
                 if (rtl[i] != null)
