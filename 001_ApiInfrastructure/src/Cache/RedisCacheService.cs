@@ -19,7 +19,7 @@ public class RedisCacheService : IRedisCacheService
     private readonly ILogger _logger;
     private readonly IServer _server;
 
-    public RedisCacheService(IOptions<RedisServiceOptions> opt, ILogger logger)
+    public RedisCacheService(IOptions<RedisServiceOptions> opt, ILogger<RedisCacheService> logger)
     {
         _opt = opt;
         _logger = logger;

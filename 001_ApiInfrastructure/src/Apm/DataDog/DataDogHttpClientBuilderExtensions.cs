@@ -15,7 +15,7 @@ public static class DataDogHttpClientBuilderExtensions
     /// <returns>Http client builder</returns>
     public static IHttpClientBuilder AddDataDogTrace(this IHttpClientBuilder builder)
     {
-        builder.Services.TryAddTransient<DataDogTraceDelegatingHandler>();
+        builder.Services.TryAddTransient(_ => new DataDogTraceDelegatingHandler(forHttpClientFactory: true));
         return builder.AddHttpMessageHandler(s => s.GetRequiredService<DataDogTraceDelegatingHandler>());
     }
 }

@@ -17,8 +17,7 @@ public class CouchbaseSettingsStore : ISettingsStore
 
   public async Task<string> GetValue(string key)
   {
-    var result = await (await GetCollection()).GetAsync(key);
-    return result.ContentAs<string>();
+    return await GetValue<string>(key);
   }
 
   /// <summary>
@@ -42,9 +41,17 @@ public class CouchbaseSettingsStore : ISettingsStore
 
   public async Task<T> GetValue<T>(string key)
   {
-    var collection = await GetCollection();
-    var result = await collection.GetAsync(key);
-    return result.ContentAs<T>();
+    // A key never set gives default, as in the other stores.
+    try
+    {
+      var collection = await GetCollection();
+      var result = await collection.GetAsync(key);
+      return result.ContentAs<T>();
+    }
+    catch (global::Couchbase.Core.Exceptions.KeyValue.DocumentNotFoundException)
+    {
+      return default!;
+    }
   }
 
   public async Task SetValue<T>(string key, T value)
