@@ -1,4 +1,5 @@
 using Api.Infrastructure.Extensions;
+using Api.Infrastructure.Security.Auth;
 using Api.Infrastructure.Security.Auth.Core;
 using Api.Infrastructure.Security.Auth.Providers;
 using Api.Infrastructure.Security.Auth.Providers.Mock;

@@ -31,7 +31,7 @@ public static class StartupHealthExtensions
                 Group = "Availability",
                 Name = "InternetConnectivity",
                 Tags = new[] { "live", "network" },
-                Host = "yahoo.com"
+                Host = configuration["Availability:PingHost"]
             })
             .Build();
 

@@ -1,7 +1,5 @@
 using App.Notification;
 using Persian.Plus;
-using Api.Infrastructure.Database.EntityFrameworkCore;
-using Api.Infrastructure.Helpers.IbanNumber;
 using Newtonsoft.Json;
 using Caldato.Client.Cartable.App.App.Services.Reports;
 

@@ -1,9 +1,7 @@
 using Persian.Extensions;
 using FluentValidation;
-using Caldato.Client.Cartable.App.App.Configurations;
 using Caldato.Client.Cartable.App.App.Helpers.MetaData;
 using Api.Infrastructure.Extensions;
-using Api.Infrastructure.CoreServices.Biz.Workflow.Approval.Dto;
 
 
 namespace Caldato.Client.Cartable.App.App.Models

@@ -9,7 +9,7 @@ public static class ServiceRegistrationExtension
 {
     public static void AddServicesInAssembly(this IServiceCollection services, IConfiguration configuration, IHostEnvironment host)
     {
-        var sregs = typeof(App.Startup).Assembly
+        var sregs = typeof(Caldato.Client.Cartable.App.Startup).Assembly
             .DefinedTypes
             .Where(x => typeof(IServiceRegistration).IsAssignableFrom(x)
                         && !x.IsInterface
@@ -22,7 +22,7 @@ public static class ServiceRegistrationExtension
 
         //Register all services implementing IAppStartup
         var appStartupInterfaceType = typeof(IAppStartup);
-        var appStartupTypes = typeof(App.Startup).Assembly
+        var appStartupTypes = typeof(Caldato.Client.Cartable.App.Startup).Assembly
             .DefinedTypes
             .Where(x => appStartupInterfaceType.IsAssignableFrom(x)
                         && !x.IsInterface

@@ -1,5 +1,4 @@
 using Api.Infrastructure.Extensions;
-using Caldato.Client.Cartable.App.App.Configurations;
 using Microsoft.Extensions.Configuration;
 using Caldato.Client.Cartable.App.App.Models;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using App.Notification;
-using Api.Infrastructure.Database.EntityFrameworkCore;
-using Api.Infrastructure.Helpers.IbanNumber;
 using Newtonsoft.Json;
 using Persian.Plus;
 using Caldato.Client.Cartable.App.App.Models;
@@ -46,6 +44,12 @@ namespace Caldato.Client.Cartable.App.App.Services.Reports
         ORDER_EVENT_NOT_PERSISTED = 26,
         TRANSACTION_RECEIVED = 30,
         TRANSACTION_READY_TO_PROCESS = 31,
+        /// <summary>
+        /// Names the receipt uses for the first two in-progress states (30 and 31), the same codes
+        /// the in-progress transaction list shows.
+        /// </summary>
+        TRANSACTION_CREATED = TRANSACTION_RECEIVED,
+        TRANSACTION_ACTIVATED = TRANSACTION_READY_TO_PROCESS,
         TRANSACTION_TRANSFERRED = 32,
         TRANSACTION_FAILED = 33,
         TRANSACTION_SUSPENDED = 34,

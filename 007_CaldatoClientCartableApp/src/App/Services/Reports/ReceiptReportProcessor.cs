@@ -4,8 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Persian.Plus.DateTime;
 using Caldato.Client.Cartable.App.App.Services.Main.Entities;
-using Caldato.Client.Cartable.App.App.Services.Shetabit.Payment.Contracts.PurchaseData;
-using Caldato.Client.Cartable.App.App.Services.SignalR;
 using System.IO;
 
 namespace Caldato.Client.Cartable.App.App.Services.Reports

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
-using Api.Infrastructure.CoreServices.Data;
-using Api.Infrastructure.CoreServices.Identity;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
@@ -141,6 +139,13 @@ namespace Caldato.Client.Cartable.App.App.Services.Identity.Stores
             dbContext.Users.Update(user);
             await dbContext.SaveChangesAsync(cancellationToken);
             return IdentityResult.Success;
+        }
+
+        public override async Task<IList<AppUser>> GetUsersForClaimAsync(Claim claim, CancellationToken cancellationToken)
+        {
+            return await dbContext.Users
+                .Where(x => x.Claims.Any(c => c.ClaimType == claim.Type && c.ClaimValue == claim.Value))
+                .ToListAsync(cancellationToken);
         }
 
         public IQueryable<AppUser> Users { get; }

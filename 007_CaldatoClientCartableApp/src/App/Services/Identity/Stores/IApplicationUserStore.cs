@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Api.Infrastructure.CoreServices.User;
 using AutoMapper;
 using IdentityModel.Client;
 using Microsoft.AspNetCore.Identity;

@@ -26,6 +26,8 @@ namespace Caldato.Client.Cartable.App.App.Services.Event.Data.Migrations
                         .HasColumnType("bigint")
                         .HasColumnName("id");
 
+                    MySqlPropertyBuilderExtensions.UseMySqlIdentityColumn(b.Property<long>("Id"));
+
                     b.Property<string>("CategoryId")
                         .HasMaxLength(100)
                         .IsUnicode(false)
