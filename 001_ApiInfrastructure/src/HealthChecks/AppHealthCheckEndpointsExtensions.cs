@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Diagnostics.HealthChecks;
 
+using System;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -25,9 +26,10 @@ public static class AppHealthCheckEndpointsExtensions
 
         if (options.EndpointPerTag)
         {
-            foreach (var tag in options.Items.SelectMany(x => x.Tags ?? []).Distinct())
+            // Routes ignore case, so tags that differ only in case share one endpoint.
+            foreach (var tag in options.Items.SelectMany(x => x.Tags ?? []).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                Map(endpoints, $"{options.Path}/tags/{tag}", r => r.Tags.Contains(tag));
+                Map(endpoints, $"{options.Path}/tags/{tag}", r => r.Tags.Contains(tag, StringComparer.OrdinalIgnoreCase));
             }
         }
 

@@ -28,9 +28,13 @@ public class StartTests : IClassFixture<StartTests.SignedIn>
         var all = await _client.GetAsync("/healthz");
         Assert.Contains("\"Self\"", await all.Content.ReadAsStringAsync());
 
-        var tag = await _client.GetAsync("/healthz/tags/api");
+        // "network" (the ping item) and "Network" (the settings' TCP items) are one tag.
+        var tag = await _client.GetAsync("/healthz/tags/network");
         Assert.Equal(HttpStatusCode.OK, tag.StatusCode);
-        Assert.Contains("\"Self\"", await tag.Content.ReadAsStringAsync());
+        var tagged = await tag.Content.ReadAsStringAsync();
+        Assert.Contains("\"InternetConnectivity\"", tagged);
+        Assert.Contains("\"Redis\"", tagged);
+        Assert.DoesNotContain("\"Self\"", tagged);
 
         var item = await _client.GetAsync("/healthz/items/InternetConnectivity");
         Assert.Equal(HttpStatusCode.OK, item.StatusCode);

@@ -9,7 +9,9 @@ internal static class LocalServer
 {
     public static async Task<(WebApplication App, string Address)> StartAsync(Action<WebApplication> map)
     {
-        var builder = WebApplication.CreateBuilder();
+        // An empty content root, so the program's settings copied into the test output (its
+        // Kestrel endpoint) do not apply.
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = Path.GetTempPath() });
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         builder.Logging.ClearProviders();
         var app = builder.Build();
