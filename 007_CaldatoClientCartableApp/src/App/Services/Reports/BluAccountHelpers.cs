@@ -1,15 +1,16 @@
+using Api.Infrastructure.Extensions;
+
 namespace Caldato.Client.Cartable.App.App.Services.Reports
 {
     public static class BluAccountHelpers
     {
         /// <summary>
-        /// True when the IBAN's account part (after "IR" and the check digits) starts with one of
-        /// the prefixes in "BankOptions:BluAccountPrefixes"; with none configured, no IBAN is a Blu one.
+        /// True when the IBAN is of this bank: its bank code (after "IR" and the check digits) is
+        /// "BankOptions:BankCode".
         /// </summary>
         public static bool IsBluIban(string iban)
         {
-            var prefixes = Startup.StaticConfig.GetSection("BankOptions:BluAccountPrefixes").Get<string[]>() ?? Array.Empty<string>();
-            return iban?.Length > 4 && prefixes.Any(x => iban.Substring(4).StartsWith(x));
+            return PropertyValidation.MatchBankCode(iban, Startup.StaticConfig["BankOptions:BankCode"]);
         }
     }
 }
