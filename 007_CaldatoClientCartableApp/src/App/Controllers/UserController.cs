@@ -157,7 +157,7 @@ public class UserController : AppControllerBase
                 Detail = "خطا: درخواست نامعتبر"
             });
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not ApiProblemDetailsException)
         {
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
@@ -354,7 +354,7 @@ public class UserController : AppControllerBase
                 Detail = "خطا: درخواست نامعتبر"
             });
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not ApiProblemDetailsException)
         {
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
