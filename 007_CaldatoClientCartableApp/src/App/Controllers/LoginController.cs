@@ -30,7 +30,7 @@ namespace Caldato.Client.Cartable.App.App.Controllers
         [AutoWrapIgnore]
         public IActionResult Logout()
         {
-            var redirectUrl = Url.Page("/", null, null, Request.Scheme);
+            var redirectUrl = Url.Content("~/");
             // Both the OIDC and cookie schemes are signed out; dropping either leaves the user
             // signed in at the identity server or locally.
             return SignOut(new AuthenticationProperties { RedirectUri = redirectUrl },
