@@ -77,6 +77,9 @@ public class OrderController : AppControllerBase
     {
         VerifyClientId(clientId);
 
+        if (!ModelState.IsValid)
+            throw new ApiProblemDetailsException(ModelState, StatusCodes.Status422UnprocessableEntity);
+
         if (request.RunOn.HasValue)
         {
             request.RunOn = request.RunOn.Value.ToLocalTime();
@@ -131,6 +134,9 @@ public class OrderController : AppControllerBase
         [FromBody] CreateBulkTransactionRequest request)
     {
         VerifyClientId(clientId);
+
+        if (!ModelState.IsValid)
+            throw new ApiProblemDetailsException(ModelState, StatusCodes.Status422UnprocessableEntity);
 
         var orderId = id;
 
