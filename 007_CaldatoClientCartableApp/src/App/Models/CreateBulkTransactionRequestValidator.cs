@@ -18,6 +18,7 @@ public class CreateBulkTransactionRequestValidator : AbstractValidator<CreateBul
             .NotNull()
             .NotEmpty()
             .Must(x => x.Any())
-            .WithMessage("درخواست فاقد ریزتراکنش است");
+            .WithMessage("درخواست فاقد ریزتراکنش است")
+            .ForEach(t => t.SetValidator(new SingleTransactionRequestValidator(contextAccessor, mapper)));
     }
 }
