@@ -24,6 +24,7 @@ public static class StartupBusinessCoreExtensions
         services.AddFluentValidationAutoValidation(f => { f.DisableDataAnnotationsValidation = true; });
 
         services.AddValidatorsFromAssemblyContaining<Startup>(ServiceLifetime.Scoped);
+        services.AddValidatorsFromAssemblyContaining<global::App.IbanInquiry.Iban.BatchManager>(ServiceLifetime.Scoped);
         ValidatorOptions.Global.LanguageManager.Culture = new CultureInfo("fa");
 
 

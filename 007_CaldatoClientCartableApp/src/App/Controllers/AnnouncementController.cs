@@ -145,7 +145,7 @@ public class AnnouncementController : AppControllerBase
 		var userInfo = await _currentUserInfoAccessor.GetCurrentUserInfoAsync();
 		var userId = userInfo.UserName;
 
-		var lastReadDateTime = await _currentUserSettingsService.GetValueAsync<DateTime?>("last-read");
+		var lastReadDateTime = await _currentUserSettingsService.GetValueAsync<DateTime?>("last-read") ?? DateTime.MinValue;
 		var now = DateTime.Now;
 
 		var counter = _announcementService.QueryAnnouncements()
