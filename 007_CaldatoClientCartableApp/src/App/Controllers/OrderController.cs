@@ -78,7 +78,9 @@ public class OrderController : AppControllerBase
         VerifyClientId(clientId);
 
         if (!ModelState.IsValid)
+        {
             throw new ApiProblemDetailsException(ModelState, StatusCodes.Status422UnprocessableEntity);
+        }
 
         if (request.RunOn.HasValue)
         {
@@ -136,7 +138,9 @@ public class OrderController : AppControllerBase
         VerifyClientId(clientId);
 
         if (!ModelState.IsValid)
+        {
             throw new ApiProblemDetailsException(ModelState, StatusCodes.Status422UnprocessableEntity);
+        }
 
         var orderId = id;
 
