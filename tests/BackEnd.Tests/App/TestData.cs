@@ -13,18 +13,7 @@ public static class TestData
 
     public static string Unique(string prefix) => prefix + "-" + Guid.NewGuid().ToString("N")[..10];
 
-    public static async Task<int> Execute(string sql, params (string Name, object Value)[] parameters)
-    {
-        await using var connection = new MySqlConnection(ConnectionString);
-        await connection.OpenAsync();
-        await using var command = new MySqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-        }
-
-        return await command.ExecuteNonQueryAsync();
-    }
+    public static Task Execute(string sql, params (string Name, object Value)[] parameters) => Scalar(sql, parameters);
 
     public static async Task<object> Scalar(string sql, params (string Name, object Value)[] parameters)
     {
