@@ -9,7 +9,7 @@ public static class UniqueIdGenerator
     private const string Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ234567";
 
     /// <summary>
-    /// 26 base32 characters: the UTC ticks first, so ids sort by creation time, then 64 random bits.
+    /// 26 base32 characters: the UTC ticks first, then 64 random bits.
     /// </summary>
     public static string GenerateBase32()
     {

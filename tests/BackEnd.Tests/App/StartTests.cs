@@ -1,9 +1,20 @@
 using System.Net;
 using System.Text;
+using Microsoft.AspNetCore.Hosting;
 using Xunit;
 
 namespace BackEnd.Tests.App;
 
+/// <summary>
+/// Runs alone: the program's Microsoft.Extensions.Logging loggers write to the static Serilog
+/// logger, which belongs to the program built last.
+/// </summary>
+[CollectionDefinition(nameof(StaticLogger), DisableParallelization = true)]
+public class StaticLogger
+{
+}
+
+[Collection(nameof(StaticLogger))]
 public class StartTests : IClassFixture<StartTests.SignedIn>
 {
     public class SignedIn : AppFactory
@@ -15,10 +26,12 @@ public class StartTests : IClassFixture<StartTests.SignedIn>
         }
     }
 
+    private readonly SignedIn _factory;
     private readonly HttpClient _client;
 
     public StartTests(SignedIn factory)
     {
+        _factory = factory;
         _client = factory.CreateClient();
     }
 
@@ -55,10 +68,22 @@ public class StartTests : IClassFixture<StartTests.SignedIn>
     [Fact]
     public async Task Client_diagnostics_log_json_lines_and_refuse_other_text()
     {
-        var ok = await _client.PostAsync("/diagnostics/client", new StringContent("{\"a\":1}\n{\"b\":2}", Encoding.UTF8, "application/json"));
-        Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+        var logFile = Path.Combine(Path.GetTempPath(), $"start-tests-{Guid.NewGuid():N}.log");
+        using var app = _factory.WithWebHostBuilder(b => b.UseSetting("Serilog:WriteTo:1:Name", "File")
+                                                         .UseSetting("Serilog:WriteTo:1:Args:path", logFile)
+                                                         .UseSetting("Serilog:WriteTo:1:Args:formatter", "Serilog.Formatting.Compact.CompactJsonFormatter, Serilog.Formatting.Compact"));
+        var client = app.CreateClient();
 
-        var bad = await _client.PostAsync("/diagnostics/client", new StringContent("not json", Encoding.UTF8, "text/plain"));
+        var ok = await client.PostAsync("/diagnostics/client", new StringContent("{\"event\":\"start-tests-check\",\"n\":1}\n{\"b\":2}", Encoding.UTF8, "application/json"));
+        Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+        using (var log = new StreamReader(new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            var text = await log.ReadToEndAsync();
+            Assert.Contains("\"Trace\":{\"event\":\"start-tests-check\",\"n\":1}", text);
+            Assert.Contains("\"Trace\":{\"b\":2}", text);
+        }
+
+        var bad = await client.PostAsync("/diagnostics/client", new StringContent("not json", Encoding.UTF8, "text/plain"));
         Assert.False(bad.IsSuccessStatusCode);
     }
 

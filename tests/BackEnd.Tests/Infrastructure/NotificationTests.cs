@@ -42,6 +42,7 @@ public class NotificationTests
         Assert.All(received, e => Assert.Equal("payer@test.local", e.GetProperty("to")[0].GetString()));
         Assert.All(received, e => Assert.Equal("receipt.txt", e.GetProperty("attachments")[0].GetString()));
         Assert.Equal("<p>paid</p>", received[0].GetProperty("htmlBody").GetString());
+        Assert.Equal("<p>paid</p><script>steal()</script>", received[1].GetProperty("htmlBody").GetString());
     }
 
     [Fact]

@@ -47,6 +47,7 @@ namespace Api.Infrastructure.Notification.Email
                 From = new MailAddress(_opt.Value.From),
                 Subject = msg.Subject,
                 Body = msg.HtmlBody,
+                IsBodyHtml = true,
             };
             msg.To.ForEach(r => mail.To.Add(r));
             msg.Attachments.ForEach(x => mail.Attachments.Add(new Attachment(x.File, x.Name, x.ContentType)));
