@@ -14,7 +14,6 @@ using Caldato.Client.Cartable.App.App.Services.Identity.Entities;
 using Caldato.Client.Cartable.App.App.Services.Identity.Stores;
 using Caldato.Client.Cartable.App.App.Services.Main.Entities;
 using Caldato.Client.Cartable.App.App.Services.Reports;
-using Serilog;
 
 namespace Caldato.Client.Cartable.App.App;
 
@@ -32,7 +31,6 @@ public class AppServiceRegistration : IServiceRegistration
         // Registered first: the OpenID Connect provider resolves the cache while authentication is
         // being added, before Startup's own AddMemoryCache.
         services.AddMemoryCache();
-        services.AddSingleton<Serilog.ILogger>(_ => Log.Logger);
         // The Swagger document and filters UseAppDocumentation serves.
         services.AddAppDocumentation(configuration);
 
