@@ -59,7 +59,7 @@ public interface IRedisCacheService
     /// </summary>
     /// <param name="operation"></param>
     /// <returns></returns>
-    Task TransactionAsync(Action<string, string> operation);
+    Task TransactionAsync(Action<ITransaction> operation);
 
     /// <summary>
     /// Removes a key - same as delete

@@ -33,9 +33,9 @@ public class RedisCacheService : IRedisCacheService
         _connection = ConnectionMultiplexer.Connect(options);
         _database = _connection.GetDatabase();
 
-        // The server is looked up by the whole connection string, so GetKeysAsync only scans that
+        // The server is the connection string's first endpoint, so GetKeysAsync only scans that
         // one server.
-        _server = _connection.GetServer(opt.Value.ConnectionString);
+        _server = _connection.GetServer(options.EndPoints[0]);
     }
 
     /// <summary>
@@ -132,10 +132,10 @@ public class RedisCacheService : IRedisCacheService
         return await _database.StringIncrementAsync(key, value);
     }
 
-    public async Task TransactionAsync(Action<string, string> operation)
+    public async Task TransactionAsync(Action<ITransaction> operation)
     {
         var t = _database.CreateTransaction();
-        operation.Invoke("", "");
+        operation.Invoke(t);
         await t.ExecuteAsync();
     }
 

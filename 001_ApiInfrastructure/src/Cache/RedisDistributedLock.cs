@@ -4,8 +4,8 @@ using StackExchange.Redis;
 namespace Api.Infrastructure.Cache;
 
 /// <summary>
-/// The lock is a Redis key holding this machine's name. Dispose releases it only while the stored
-/// value still matches.
+/// The lock is a Redis key holding this machine's name and a value of this holder's own. Dispose
+/// releases it only while the stored value still matches.
 /// </summary>
 public class RedisDistributedLock : IDisposable
 {
@@ -20,9 +20,9 @@ public class RedisDistributedLock : IDisposable
         _db = db;
         _key = key;
 
-        // The token is the machine name, so two holders on the same machine share a token and
-        // either one can release the other's lock.
-        _token = Environment.MachineName;
+        // The token is unique to this holder, so a holder whose lock expired cannot release the
+        // lock another holder took after it.
+        _token = $"{Environment.MachineName}:{Guid.NewGuid()}";
 
         if (!db.LockTake(key, _token, expiry))
             throw new InvalidOperationException("cannot take lock");

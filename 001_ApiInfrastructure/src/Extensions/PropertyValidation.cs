@@ -17,9 +17,9 @@ public static class PropertyValidation
 
     public static bool MatchBankCode(string? bankAccount, string? code)
     {
-        // A null value returns false. Characters 4–6 follow the country code and the two check
-        // digits.
-        return bankAccount?.Substring(0,2).ToUpper() == "IR" && bankAccount?.Substring(4, 3) == code;
+        // A null value, or one shorter than seven characters, returns false. Characters 4–6 follow
+        // the country code and the two check digits.
+        return bankAccount?.Length >= 7 && bankAccount.Substring(0,2).ToUpper() == "IR" && bankAccount.Substring(4, 3) == code;
     }
 
     public static bool IsValidBankAccount(string? bankAccount)

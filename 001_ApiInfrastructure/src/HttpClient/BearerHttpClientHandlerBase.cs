@@ -1,7 +1,7 @@
 using IdentityModel.Client;
 using Serilog;
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -15,7 +15,7 @@ namespace Api.Infrastructure.HttpClient
     public abstract class BearerHttpClientHandlerBase : HttpClientAuthenticationHandlerBase
     {
         private readonly ILogger _logger;
-        private static Dictionary<string, string> _tokenCache = new Dictionary<string, string>();
+        private static ConcurrentDictionary<string, string> _tokenCache = new ConcurrentDictionary<string, string>();
         private static object _tokenFetchLockObject = new object();
 
         protected abstract string TokenCacheKey { get; }
@@ -73,7 +73,7 @@ namespace Api.Infrastructure.HttpClient
         {
             _logger.Information("Trying to get new auth token");
 
-            var httpClient = GetHttpClient();
+            using var httpClient = GetHttpClient();
             TokenResponse response = null;
             var tokenRequest = GetTokenRequest();
             if (tokenRequest is ClientCredentialsTokenRequest ccTokenRequest)

@@ -26,6 +26,7 @@ namespace Api.Infrastructure.HttpClient
             if (httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized || httpResponseMessage.StatusCode == HttpStatusCode.Forbidden)
             {
                 _logger.Information("unauthorized request, trying to re-authenticate");
+                httpResponseMessage.Dispose();
                 RenewCredentials(request);
                 SetCredentials(request);
                 // The second response is returned as is, even when it fails again.

@@ -115,13 +115,21 @@ public static class HttpClientExtensions
         }
 
         TResponse? resp = default;
-        if (unwrap == true)
+        try
         {
-            resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            if (unwrap == true)
+            {
+                resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            }
+            else
+            {
+                resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            }
         }
-        else
+        catch (Exception) when (!response.IsSuccessStatusCode)
         {
-            resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            // An error answer whose body is empty or not JSON leaves Result empty; StatusCode and
+            // IsSucceed still report it.
         }
 
         return new HttpClientTypedResponse<TResponse>()
@@ -155,13 +163,21 @@ public static class HttpClientExtensions
         }
 
         TResponse? resp = default;
-        if (unwrap == true)
+        try
         {
-            resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            if (unwrap == true)
+            {
+                resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            }
+            else
+            {
+                resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            }
         }
-        else
+        catch (Exception) when (!response.IsSuccessStatusCode)
         {
-            resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            // An error answer whose body is empty or not JSON leaves Result empty; StatusCode and
+            // IsSucceed still report it.
         }
         
         return new HttpClientTypedResponse<TResponse>()
@@ -195,13 +211,21 @@ public static class HttpClientExtensions
         }
 
         TResponse? resp = default;
-        if (unwrap == true)
+        try
         {
-            resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            if (unwrap == true)
+            {
+                resp = Unwrapper.Unwrap<TResponse>(await response.Content.ReadAsStringAsync());
+            }
+            else
+            {
+                resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            }
         }
-        else
+        catch (Exception) when (!response.IsSuccessStatusCode)
         {
-            resp = await response.Content.ReadFromJsonAsync<TResponse>();
+            // An error answer whose body is empty or not JSON leaves Result empty; StatusCode and
+            // IsSucceed still report it.
         }
         
         return new HttpClientTypedResponse<TResponse>()

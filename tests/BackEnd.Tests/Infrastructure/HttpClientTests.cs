@@ -78,6 +78,7 @@ public class HttpClientTests
             a.MapPost("/echo", (Dictionary<string, string> body) => new { version = "1.0", statusCode = 200, result = body });
             a.MapPut("/echo", (Dictionary<string, string> body) => body);
             a.MapGet("/bad", () => Results.Problem("no", statusCode: 400));
+            a.MapMethods("/empty", new[] { "GET", "POST", "PUT" }, () => Results.StatusCode(500));
         });
         await using var _ = app;
         var client = new System.Net.Http.HttpClient { BaseAddress = new Uri(uri) };
@@ -92,6 +93,13 @@ public class HttpClientTests
         var bad = await client.GetTypedDetailedAsync<Dictionary<string, object>>("bad");
         Assert.Equal((HttpStatusCode.BadRequest, false), (bad.StatusCode, bad.IsSucceed));
         await Assert.ThrowsAsync<HttpRequestException>(() => client.GetTypedAsync<Dictionary<string, object>>("bad"));
+
+        // An error answer with no body still reports its status.
+        foreach (var empty in new[] { client.GetTypedDetailedAsync<int[]>("empty"), client.PostTypedDetailedAsync<int[]>("empty", 1), client.PutTypedDetailedAsync<int[]>("empty", 1) })
+        {
+            var answer = await empty;
+            Assert.Equal((HttpStatusCode.InternalServerError, false, null), (answer.StatusCode, answer.IsSucceed, answer.Result));
+        }
     }
 
     private class TokenHandler(string address) : BearerHttpClientHandlerBase(Log.Logger)

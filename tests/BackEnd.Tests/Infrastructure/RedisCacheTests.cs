@@ -10,7 +10,7 @@ public class RedisCacheTests
     public async Task Cache_sets_gets_counts_scans_removes_and_locks()
     {
         var cache = new ServiceCollection().AddLogging()
-            .AddRedisCache(o => o.ConnectionString = "127.0.0.1:6379")
+            .AddRedisCache(o => o.ConnectionString = "127.0.0.1:6379,abortConnect=false")
             .BuildServiceProvider().GetRequiredService<IRedisCacheService>();
         var tag = "t" + Guid.NewGuid().ToString("N");
 
@@ -31,6 +31,20 @@ public class RedisCacheTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => cache.AcquireDistributedLockAsync($"{tag}:lock"));
         held.Dispose();
         (await cache.AcquireDistributedLockAsync($"{tag}:lock", TimeSpan.FromSeconds(5))).Dispose();
+
+        // A holder whose lock expired does not release the next holder's lock.
+        var expired = await cache.AcquireDistributedLockAsync($"{tag}:lock", TimeSpan.FromMilliseconds(100));
+        await Task.Delay(300);
+        using var next = await cache.AcquireDistributedLockAsync($"{tag}:lock");
+        expired.Dispose();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => cache.AcquireDistributedLockAsync($"{tag}:lock"));
+
+        await cache.TransactionAsync(t =>
+        {
+            t.StringSetAsync($"{tag}:x", "1");
+            t.StringSetAsync($"{tag}:y", "2");
+        });
+        Assert.Equal("12", await cache.GetAsync($"{tag}:x") + await cache.GetAsync($"{tag}:y"));
         await cache.RemoveAsync($"{tag}:n");
     }
 }

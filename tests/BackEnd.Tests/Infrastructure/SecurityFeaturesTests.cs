@@ -97,6 +97,8 @@ public class SecurityFeaturesTests
 
         Assert.Equal(new[] { 200, 200, 429 }, new[] { await Status("10.1.2.3"), await Status("10.1.2.3"), await Status("10.1.2.3") });
         Assert.Equal(403, await Status("10.4.4.4"));
+        // A dual-stack server sees an IPv4 client IPv4-mapped.
+        Assert.Equal(200, await Status("::ffff:10.1.2.3"));
         Assert.Equal(403, await Status("203.0.113.5"));
     }
 
@@ -105,7 +107,7 @@ public class SecurityFeaturesTests
     {
         await using var app = await StartAsync(new SecurityOptions
         {
-            AntiForgery = new() { IsEnabled = true },
+            AntiForgery = new() { IsEnabled = true, HeaderName = "X-Csrf" },
             Sanitization = new() { AllowedTags = ["b"] },
         }, "orders.read");
         var client = app.GetTestClient();
@@ -116,7 +118,7 @@ public class SecurityFeaturesTests
         {
             var message = new HttpRequestMessage(HttpMethod.Post, "/secured/html") { Content = JsonContent.Create("<b>hi</b><i>there</i><script>alert(1)</script>") };
             message.Headers.Add("Cookie", cookies);
-            message.Headers.Add("X-AntiForgery-Token", token);
+            message.Headers.Add("X-Csrf", token);
             return message;
         }
 

@@ -42,7 +42,7 @@ public class ApiConfigurationProvider : ConfigurationProvider, IDisposable
             // added before the error.
             Data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-            var httpClient = GetHttpClient();
+            using var httpClient = GetHttpClient();
 
             // Avoid deadlocking when loading configuration
             var item = Task.Run(() => httpClient.GetTypedAsync<ConfigurationItem>(
@@ -102,9 +102,9 @@ public class ApiConfigurationProvider : ConfigurationProvider, IDisposable
     /// </summary>
     public async Task SaveConfigurationAsync(object value)
     {
-        var httpClient = GetHttpClient();
+        using var httpClient = GetHttpClient();
 
-        var res = await httpClient.PostAsJsonAsync("", value);
+        using var res = await httpClient.PostAsJsonAsync("", value);
         res.EnsureSuccessStatusCode();
     }
 

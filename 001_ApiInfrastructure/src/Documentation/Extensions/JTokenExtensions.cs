@@ -17,8 +17,8 @@ public static class JTokenExtensions
         
         // JTokenType.Integer and Float go through ToString and back, so a value outside the Int32
         // or float range becomes whatever the OrDefault helper returns. Object, array and the
-        // other compound or special kinds are re-read from their JSON text by OpenApiAnyFactory.
-        // None, Null and Undefined give no example at all.
+        // other compound or special kinds are re-read from their JSON text by OpenApiAnyFactory;
+        // Guid, Uri and TimeSpan become strings. None, Null and Undefined give no example at all.
         return value.Type switch
         {
             JTokenType.None => null,
@@ -36,9 +36,9 @@ public static class JTokenExtensions
             JTokenType.Undefined => null,
             JTokenType.Date => new OpenApiDateTime(new DateTimeOffset(value.ToString().ToDateTimeOrDefault())),
             JTokenType.Bytes => OpenApiAnyFactory.CreateFromJson(value.ToString()),
-            JTokenType.Guid => OpenApiAnyFactory.CreateFromJson(value.ToString()),
-            JTokenType.Uri => OpenApiAnyFactory.CreateFromJson(value.ToString()),
-            JTokenType.TimeSpan => OpenApiAnyFactory.CreateFromJson(value.ToString()),
+            JTokenType.Guid => new OpenApiString(value.ToString()),
+            JTokenType.Uri => new OpenApiString(value.ToString()),
+            JTokenType.TimeSpan => new OpenApiString(value.ToString()),
             _ => throw new ArgumentOutOfRangeException()
         };
     }

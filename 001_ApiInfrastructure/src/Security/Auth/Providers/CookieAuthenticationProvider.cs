@@ -162,8 +162,7 @@ public class CookieAuthenticationProvider : AuthenticationProvider
                             Log.Information("Access denied ");
 
                             ctx.Response.StatusCode = 403;
-                            ctx.Response.WriteHtmlAsync("<h2 style='color: red;'>دسترسی غیر مجاز</h2>");
-                            return Task.CompletedTask;
+                            return ctx.Response.WriteHtmlAsync("<h2 style='color: red;'>دسترسی غیر مجاز</h2>");
                         }
                     }
                 };

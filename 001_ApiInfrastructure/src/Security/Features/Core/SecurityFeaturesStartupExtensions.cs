@@ -52,15 +52,14 @@ namespace Api.Infrastructure.Security.Features.Core
       // https://dev.to/coolblue-engineering/why-i-say-no-to-the-anti-forgery-token-4m0f
       if (securitySettings.AntiForgeryOptions != null)
       {
+        // Runs before the caller's options action, so X-AntiForgery-Token is the header name
+        // unless the settings set another.
+        services.AddAntiforgery(o => o.HeaderName = "X-AntiForgery-Token");
         services.AddAntiforgery(securitySettings.AntiForgeryOptions);
         // With this global filter every unsafe-method request to controllers is validated for an
         // antiforgery token.
         services.AddControllersWithViews(o =>
           o.Filters.Add(new AutoValidateAntiforgeryTokenAttribute()));
-
-        // Runs after the caller's options action, so the header name is always X-AntiForgery-Token
-        // whatever the settings set.
-        services.AddAntiforgery(o => o.HeaderName = "X-AntiForgery-Token");
       }
 
       // Let browsers know to only visit our site using SSL - use if general site request is SSL

@@ -1,4 +1,5 @@
 using AspNetCoreRateLimit;
+using System.Collections.Concurrent;
 using CsvHelper;
 using CsvHelper.Configuration;
 using System.Globalization;
@@ -12,7 +13,7 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
   /// </summary>
   public class DefaultCountryIpRepository : ICountryIpRespository
   {
-    private readonly Dictionary<long, string> _ipCountryCache = new Dictionary<long, string>();
+    private readonly ConcurrentDictionary<long, string> _ipCountryCache = new ConcurrentDictionary<long, string>();
     private List<CountryIpRange> _ipCountryList;
     private object lockObject = new object();
 
@@ -45,7 +46,8 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
       EnsureDataPopulated();
 
       //first lets calculate the dword value for this ip address, we start with hard-coded '(address 3 * 0) + (address 2 * 256) + (address 1 * (256 ^ 2)) + (address 0 * (256 ^ 3))'
-      var bytes = ip.GetAddressBytes().Reverse().ToArray();
+      // An IPv4 client of a dual-stack server arrives IPv4-mapped (::ffff:a.b.c.d).
+      var bytes = (ip.IsIPv4MappedToIPv6 ? ip.MapToIPv4() : ip).GetAddressBytes().Reverse().ToArray();
 
       var dword = 0L;
       for (var i = 0; i < bytes.Count(); i++)
@@ -67,9 +69,9 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
       //add to the cache
       try
       {
-        // Add throws if another request cached the same key first; the exception is swallowed
-        // because both values come from the same lookup.
-        _ipCountryCache.Add(dword, result);
+        // TryAdd keeps the first value when another request cached the same key first; both
+        // values come from the same lookup.
+        _ipCountryCache.TryAdd(dword, result);
       }
       catch
       {

@@ -34,7 +34,7 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
       var remoteIp = context.Connection.RemoteIpAddress;
       _logger.LogDebug("Request from Remote IP address: {RemoteIp}", remoteIp);
 
-      byte[] bytes = remoteIp.GetAddressBytes();
+      byte[] bytes = (remoteIp.IsIPv4MappedToIPv6 ? remoteIp.MapToIPv4() : remoteIp).GetAddressBytes();
       var badIp = true;
       foreach (var address in _safelist)
       {
