@@ -73,6 +73,7 @@ public class ApprovalWorkflowManager
             WorkflowName = workflowName,
             Title = title,
             Comments = comments,
+            DueDate = dueDate.GetValueOrDefault(),
             StateTitle = wd.Steps[0].StateTitle,
             StateName = wd.Steps[0].StateName,
             AssigneeClaimValue = wd.Steps[0].RequiredClaim.Value,

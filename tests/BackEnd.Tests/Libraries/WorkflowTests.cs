@@ -88,7 +88,8 @@ public class WorkflowTests(LibraryFixture fx) : IClassFixture<LibraryFixture>
     public async Task Saving_the_chain_again_restarts_open_instances_and_deactivating_drops_them()
     {
         var name = await SaveChain();
-        var open = await Manager.InitWorkflowAsync(name, "order", LibraryFixture.NewId(), "Order", null);
+        var due = new DateTime(2030, 1, 2);
+        var open = await Manager.InitWorkflowAsync(name, "order", LibraryFixture.NewId(), "Order", null, due);
         await Decide("alice", open.Id, true);
         var closed = await Manager.InitWorkflowAsync(name, "order", LibraryFixture.NewId(), "Order", null);
         await Decide("alice", closed.Id, false);
@@ -96,7 +97,7 @@ public class WorkflowTests(LibraryFixture fx) : IClassFixture<LibraryFixture>
         var wd = await Manager.GetWorkflowDefinitionAsync(name);
         await Manager.SaveWorkflowDefinitionAsync(wd);
         var restarted = await Manager.GetWorkflowInstanceBySubjectIdAsync("order", open.SubjectId);
-        Assert.Equal(("s1", "alice", 0), (restarted.StateName, restarted.AssigneeClaimValue, restarted.ApprovalHistory.Count));
+        Assert.Equal(("s1", "alice", 0, due), (restarted.StateName, restarted.AssigneeClaimValue, restarted.ApprovalHistory.Count, restarted.DueDate));
 
         var manager = Manager;
         wd = await manager.GetWorkflowDefinitionAsync(name);

@@ -47,8 +47,8 @@ public class EfWorkflowStore : IWorkflowStore
             _dbContext.WorkflowInstances.Remove(instance);
             if (workflowDefinition.IsActive)
             {
-                // A recreated instance does not keep its DueDate and gets a fresh Id, so earlier
-                // instance ids no longer resolve.
+                // A recreated instance keeps its DueDate but gets a fresh Id, so earlier instance
+                // ids no longer resolve.
                 _dbContext.WorkflowInstances.Add(new WorkflowInstance
                 {
                     Subject = instance.Subject,
@@ -56,6 +56,7 @@ public class EfWorkflowStore : IWorkflowStore
                     WorkflowName = instance.WorkflowName,
                     Title = instance.Title,
                     Comments = instance.Comments,
+                    DueDate = instance.DueDate,
                     StateTitle = workflowDefinition.Steps[0].StateTitle,
                     StateName = workflowDefinition.Steps[0].StateName,
                     AssigneeClaimValue = workflowDefinition.Steps[0].RequiredClaim.Value,
