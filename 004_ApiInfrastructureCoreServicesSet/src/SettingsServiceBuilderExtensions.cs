@@ -37,7 +37,7 @@ public static class SettingsServiceBuilderExtensions
     RedisSettingsStoreOptions options)
   {
     var services = builder.Services;
-    services.AddScoped<ISettingsStore, RedisSettingsStore>();
+    services.AddSingleton<ISettingsStore, RedisSettingsStore>();
     // The options instance is wrapped directly, so it is not bound from configuration and later
     // configuration changes do not reach it.
     services.AddSingleton<IOptions<RedisSettingsStoreOptions>>(new OptionsWrapper<RedisSettingsStoreOptions>(options));

@@ -1,4 +1,5 @@
 using Api.Infrastructure.CoreServices.Settings;
+using Api.Infrastructure.CoreServices.Settings.Store;
 using Api.Infrastructure.CoreServices.Settings.Store.Couchbase;
 using Api.Infrastructure.CoreServices.Settings.Store.Redis;
 using Microsoft.Extensions.DependencyInjection;
@@ -37,7 +38,7 @@ public class SettingsTests(LibraryFixture fx) : IClassFixture<LibraryFixture>
     {
         foreach (var setStore in new Action<SettingsServiceBuilder>[]
                  {
-                     b => b.SetRedisStore(new RedisSettingsStoreOptions { ConnectionString = "127.0.0.1:6379" }),
+                     b => b.SetRedisStore(new RedisSettingsStoreOptions { ConnectionString = "127.0.0.1:6379,abortConnect=false" }),
                      b => b.SetCouchbaseStore(new CouchbaseSettingsStoreOptions { Bucket = "settings", UserName = "u", Password = "p" }),
                  })
         {
@@ -60,5 +61,17 @@ public class SettingsTests(LibraryFixture fx) : IClassFixture<LibraryFixture>
                 Assert.Null(await settings.GetValueAsync(key + "none"));
             }
         }
+    }
+
+    [Fact]
+    public void Redis_store_is_one_connection_for_every_scope()
+    {
+        var services = new ServiceCollection().AddLogging();
+        services.AddSettings().SetRedisStore(new RedisSettingsStoreOptions { ConnectionString = "127.0.0.1:6379" });
+        using var provider = services.BuildServiceProvider();
+        using var first = provider.CreateScope();
+        using var second = provider.CreateScope();
+
+        Assert.Same(first.ServiceProvider.GetRequiredService<ISettingsStore>(), second.ServiceProvider.GetRequiredService<ISettingsStore>());
     }
 }

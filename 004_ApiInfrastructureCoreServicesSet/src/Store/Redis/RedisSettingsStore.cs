@@ -21,11 +21,11 @@ public class RedisSettingsStore : ISettingsStore
     // The separate Password overrides any password given in the connection string.
     var configurationOptions = ConfigurationOptions.Parse(options.Value.ConnectionString);
     configurationOptions.Password = options.Value.Password;
-    // Connects synchronously in the constructor, and the store is registered as scoped, so each
-    // scope opens its own connection.
+    // Connects synchronously in the constructor; the store is registered as a singleton, so the
+    // application shares one connection.
     _connection = ConnectionMultiplexer.Connect(configurationOptions);
     _database = _connection.GetDatabase();
-    _server = _connection.GetServer(options.Value.ConnectionString);
+    _server = _connection.GetServer(configurationOptions.EndPoints[0]);
   }
 
   public async Task<string> GetValue(string key)
