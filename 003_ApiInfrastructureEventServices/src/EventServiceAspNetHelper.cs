@@ -52,8 +52,9 @@ namespace Api.Infrastructure.EventServices;
         httpContext.Response.Headers.Add("X-Pagination", paginationData.ToJson());
 
         // Skip is (PageNumber - 1) * PageSize, for example page 3 with size 10 skips 20 and takes
-        // 10. No ordering is applied, so page contents follow the database's default order.
+        // 10. Events are ordered by Id, so pages neither repeat nor skip events.
         IList<Event> events =query
+                        .OrderBy(x => x.Id)
                         .Skip((urlQueryParameters.PageNumber - 1) * urlQueryParameters.PageSize)
                         .Take(urlQueryParameters.PageSize)
                         .ToList();

@@ -51,10 +51,11 @@ namespace Caldato.Client.Cartable.App.App.Services.Event
             httpContext.Response.Headers.Add("X-Pagination",
                 paginationInfo.ToJson());
             
-            // Page 3 of size 10 skips 20 and takes 10; no ordering is applied, so page contents
-            // depend on the database's row order.
+            // Page 3 of size 10 skips 20 and takes 10; events are ordered by Id, so pages neither
+            // repeat nor skip events.
             var responseBody =
                 subjectEvents
+                    .OrderBy(x => x.Id)
                     .Skip((urlQueryParameters.PageNumber - 1) * urlQueryParameters.PageSize)
                     .Take(urlQueryParameters.PageSize).ToList();
 
