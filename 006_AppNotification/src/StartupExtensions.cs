@@ -16,8 +16,7 @@ public static class StartupExtensions
                 x.UseMySql(connectionString, ServerVersion.AutoDetect(connectionString),
                         o => { o.MigrationsAssembly(assemblyName).MigrationsHistoryTable("_ef_migrations"); })
                     .UseSnakeCaseNamingConvention()
-                    .EnableDetailedErrors()
-                    .EnableSensitiveDataLogging(),
+                    .EnableDetailedErrors(),
             contextLifetime: ServiceLifetime.Scoped, optionsLifetime: ServiceLifetime.Scoped
         );
 
@@ -30,8 +29,9 @@ public static class StartupExtensions
 
     public static IApplicationBuilder UseAnnouncementServices(this IApplicationBuilder app)
     {
-        // The scope is not disposed, so this context lives for the application's lifetime.
-        var dbContext = app.ApplicationServices.CreateScope().ServiceProvider.GetRequiredService<AnnouncementDbContext>();
+        // The scope, and this context, are disposed once the migration has run.
+        using var scope = app.ApplicationServices.CreateScope();
+        var dbContext = scope.ServiceProvider.GetRequiredService<AnnouncementDbContext>();
 
         // Migrations run synchronously before the pipeline continues, so requests never meet an
         // unmigrated schema; a failed migration throws here and stops startup.
