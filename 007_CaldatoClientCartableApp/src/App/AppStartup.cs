@@ -11,8 +11,9 @@ internal class AppStartup : IAppStartup
 {
     public async Task Init(IServiceProvider services, IConfiguration configuration, IHostEnvironment host)
     { 
-        // The scope is never disposed, so contexts resolved here live on after startup.
-        var scope = services.CreateScope().ServiceProvider;
+        // The scope, and the contexts resolved here, are disposed when the migrations end.
+        using var serviceScope = services.CreateScope();
+        var scope = serviceScope.ServiceProvider;
         // Migrations run one after another and stop at the first failure; later databases stay
         // unmigrated and the exception reaches startup.
         await scope.GetRequiredService<BatchIbanInquiryDbContext>().Database.MigrateAsync();

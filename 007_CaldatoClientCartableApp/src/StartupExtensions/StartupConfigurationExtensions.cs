@@ -43,7 +43,7 @@ public static class StartupConfigurationExtensions
     {
         var fileText = File.ReadAllText(fileName);
         var documentOptions = JsonConfigurationParser.JsonDocumentOptions;
-        var tags = JsonDocument.Parse(fileText, documentOptions);
+        using var tags = JsonDocument.Parse(fileText, documentOptions);
 
         if (string.IsNullOrWhiteSpace(path))
         {

@@ -55,9 +55,9 @@ namespace Caldato.Client.Cartable.App.App.Controllers {
 
             Client client = _appConfigurationDbContext.Clients
                 .Include(x => x.Claims)
-                .First(x => clientId == x.ClientId);
+                .FirstOrDefault(x => clientId == x.ClientId);
 
-            var accessIbans = client.Claims.Where(x => x.Type == "Accounts" || x.Type == "IntermediaryAcc").Select(x => x.Value).ToList();
+            var accessIbans = (client?.Claims ?? new List<ClientClaim>()).Where(x => x.Type == "Accounts" || x.Type == "IntermediaryAcc").Select(x => x.Value).ToList();
 
             if (accessIbans.Any(x => x == iban))
                 hasAccess = true;

@@ -57,7 +57,7 @@ public sealed class SecurityHeadersMiddleware
         // The policy is rebuilt from configuration on every request, so changed allowed-domain
         // lists take effect without a restart.
         defaultCSP += $"script-src 'self' {scriptConcatenatedHost} ;";
-        defaultCSP += $"img-src 'self' {imgConcatenatedHost} data: https;";
+        defaultCSP += $"img-src 'self' {imgConcatenatedHost} data: https:;";
         defaultCSP += $"style-src 'self' {styleConcatenatedHost} 'unsafe-inline' ;";
         defaultCSP += $"font-src 'self' {fontConcatenatedHost};";
         // With no worker hosts configured, this directive allows only blob: sources, not 'self'.

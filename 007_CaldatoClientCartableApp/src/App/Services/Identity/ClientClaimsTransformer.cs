@@ -37,16 +37,15 @@ public class ClientClaimsTransformer : IClaimsTransformation
             return Task.FromResult(principal);
         }
 
-        // Claims are added to the existing identity, so the principal is changed in place.
+        // Claims are added to a copy of the principal, so a second call for the same request
+        // starts again from the untransformed claims instead of adding them twice.
+        principal = principal.Clone();
         var id = (ClaimsIdentity)principal.Identity!;
         var userId = principal.FindFirstValue(ClaimTypes.NameIdentifier);
-        // First throws when no client has this clientId, which fails the request instead of
-        // skipping claims.
-        var client = _appConfigurationDbContext.Clients.Include(x => x.Claims).First(x => x.ClientId == clientId);
+        // A clientId with no client row adds no client claims.
+        var client = _appConfigurationDbContext.Clients.Include(x => x.Claims).FirstOrDefault(x => x.ClientId == clientId);
 
-        // ASP.NET Core may call the transformation more than once per request, and AddClaim does
-        // not dedupe, so claims can appear twice.
-        foreach (var claim in client.Claims.ToList())
+        foreach (var claim in client?.Claims.ToList() ?? new())
         {
             _logger.Verbose("Extracted {@Claim}", new { claim.Type, claim.Value });
             id.AddClaim(new Claim(claim.Type, claim.Value));
