@@ -139,7 +139,7 @@ public class Startup
         {
             app.UseSpa(spa =>
                        {
-                           spa.Options.SourcePath = "/wwwroot";
+                           spa.Options.SourcePath = "wwwroot";
                            spa.UseReactDevelopmentServer(npmScript: "start");
                        });
         }

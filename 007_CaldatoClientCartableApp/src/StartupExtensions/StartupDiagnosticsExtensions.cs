@@ -75,11 +75,13 @@ public static class StartupDiagnosticsExtensions
             }
         }
 
+        // Without profiler variables only the names of the others are listed; their values may be
+        // secrets.
         if (!isEnvVarSet)
         {
             foreach (System.Collections.DictionaryEntry variable in Environment.GetEnvironmentVariables())
             {
-                environmentVariables += $"{variable.Key}={variable.Value}{Environment.NewLine}";
+                environmentVariables += $"{variable.Key}{Environment.NewLine}";
             }
         }
 

@@ -63,9 +63,9 @@ public class GridListTests : IClassFixture<GridListTests.SignedIn>
         await Transaction(ids[2], order, c, 32, 300, DateTime.Now.AddDays(-30));
         await Transaction(ids[3], order, c, 33, 400, DateTime.Now);
         await Transaction(ids[4], order, c, 37, 500, DateTime.Now);
-        await Transaction(ids[5], order, c, 30, 600, DateTime.Now);
+        await Transaction(ids[5], order, c, 30, 600, null);
 
-        // Without a filter only the last seven days show.
+        // Without a filter only the last seven days show, by last update or, with none, creation.
         Assert.Equal(5, (await Grid($"/api/v1/clients/{c}/transactions?requireTotalCount=true")).Total);
         foreach (var (list, id) in new[] { ("failed", ids[3]), ("reversed", ids[4]), ("in-progress", ids[5]) })
         {
@@ -278,7 +278,7 @@ public class GridListTests : IClassFixture<GridListTests.SignedIn>
         TestData.Execute("INSERT INTO orders (id, client_id, name, amount, status_id, timestamp, registration_time) VALUES (@id, @c, @n, @a, @s, @t, @t)",
             ("@id", id), ("@c", clientId), ("@n", name), ("@a", amount), ("@s", status), ("@t", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()));
 
-    private static Task Transaction(string id, string orderId, string clientId, int status, decimal amount, DateTime lastUpdate) =>
+    private static Task Transaction(string id, string orderId, string clientId, int status, decimal amount, DateTime? lastUpdate) =>
         TestData.Execute("INSERT INTO outbox (id, order_id, tracking_id, source_iban, destination_iban, destination_account_owner, amount, status, timestamp, last_update, client_id) " +
                          "VALUES (@id, @o, @id, 'IR1', 'IR2', 'owner', @a, @s, @t, @u, @c)",
             ("@id", id), ("@o", orderId), ("@a", amount), ("@s", status), ("@t", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()), ("@u", lastUpdate), ("@c", clientId));

@@ -71,8 +71,8 @@ public class OrderTests : IClassFixture<OrderTests.Users>
         response.EnsureSuccessStatusCode();
     }
 
-    private Task<HttpResponseMessage> PostOrder(string name, string sourceIban) =>
-        _alice.PostAsJsonAsync($"{_base}/orders", new { name, description = "salaries", sourceIban, amount = 3000, numberOfTransactions = 2 });
+    private Task<HttpResponseMessage> PostOrder(string name, string sourceIban, int numberOfTransactions = 2) =>
+        _alice.PostAsJsonAsync($"{_base}/orders", new { name, description = "salaries", sourceIban, amount = 3000, numberOfTransactions });
 
     private Task<HttpResponseMessage> PostTransactions(string id, string firstIban) =>
         _alice.PostAsJsonAsync($"{_base}/orders/{id}/transactions", new
@@ -146,6 +146,10 @@ public class OrderTests : IClassFixture<OrderTests.Users>
         var id = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("result").GetProperty("id").GetString();
         Assert.Equal(_u.ClientId, await TestData.Scalar("SELECT client_id FROM orders WHERE id = @id", ("@id", id)));
         Assert.Equal("save", await TestData.Scalar("SELECT category_id FROM cartable_events.events WHERE subject = 'order' AND subject_id = @id", ("@id", id)));
+
+        // A larger order never gets less time than a small one.
+        response = await PostOrder(TestData.Unique("order"), Source, 600);
+        Assert.Equal("3", response.Headers.GetValues("X-Task-Timeout").Single());
     }
 
     [Fact]

@@ -1,6 +1,11 @@
 using System.Net;
 using System.Text;
+using App.Notification.Store.Ef;
+using Caldato.Client.Cartable.App.App.Services.Event;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace BackEnd.Tests.App;
@@ -72,6 +77,8 @@ public class StartTests : IClassFixture<StartTests.SignedIn>
         using var app = _factory.WithWebHostBuilder(b => b.UseSetting("Serilog:WriteTo:1:Name", "File")
                                                          .UseSetting("Serilog:WriteTo:1:Args:path", logFile)
                                                          .UseSetting("Serilog:WriteTo:1:Args:formatter", "Serilog.Formatting.Compact.CompactJsonFormatter, Serilog.Formatting.Compact"));
+        // The start lists environment variables when no profiler is configured: names, not values.
+        Environment.SetEnvironmentVariable("START_TESTS_SECRET", "start-tests-secret-value");
         var client = app.CreateClient();
 
         var ok = await client.PostAsync("/diagnostics/client", new StringContent("{\"event\":\"start-tests-check\",\"n\":1}\n{\"b\":2}", Encoding.UTF8, "application/json"));
@@ -81,10 +88,22 @@ public class StartTests : IClassFixture<StartTests.SignedIn>
             var text = await log.ReadToEndAsync();
             Assert.Contains("\"Trace\":{\"event\":\"start-tests-check\",\"n\":1}", text);
             Assert.Contains("\"Trace\":{\"b\":2}", text);
+            Assert.Contains("START_TESTS_SECRET", text);
+            Assert.DoesNotContain("start-tests-secret-value", text);
         }
 
         var bad = await client.PostAsync("/diagnostics/client", new StringContent("not json", Encoding.UTF8, "text/plain"));
         Assert.False(bad.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public void Event_and_announcement_stores_log_no_parameter_values()
+    {
+        using var scope = _factory.Services.CreateScope();
+        foreach (var db in new DbContext[] { scope.ServiceProvider.GetRequiredService<AppEventDbContext>(), scope.ServiceProvider.GetRequiredService<AnnouncementDbContext>() })
+        {
+            Assert.False(db.GetService<IDbContextOptions>().FindExtension<CoreOptionsExtension>().IsSensitiveDataLoggingEnabled);
+        }
     }
 
     [Fact]

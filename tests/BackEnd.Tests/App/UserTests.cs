@@ -1,9 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.Json;
 using Caldato.Client.Cartable.App.App.Services.Identity.Entities;
 using IdentityServer4.Models;
 using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace BackEnd.Tests.App;
@@ -27,10 +29,12 @@ public class UserTests : IClassFixture<UserTests.Manager>
         }
     }
 
+    private readonly Manager _factory;
     private readonly HttpClient _client;
 
     public UserTests(Manager factory)
     {
+        _factory = factory;
         _client = factory.CreateClient();
     }
 
@@ -51,9 +55,22 @@ public class UserTests : IClassFixture<UserTests.Manager>
 
         var response = await Send(HttpMethod.Post, "users", Body(id, NationalCode(), confirm: true));
 
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal(id, (await Result(response)).GetProperty("id").GetString());
         Assert.Equal("رضایی", await TestData.Scalar("SELECT last_name FROM users WHERE id = @id", ("@id", id)));
         Assert.Equal($"clientId:{Manager.ClientId} scope:payment-orders.confirm", await Claims(id));
+    }
+
+    [Fact]
+    public async Task Replacing_a_claim_changes_the_users_own_row_only()
+    {
+        var first = await TestData.AddUser(NationalCode(), ("scope", "reports.view"));
+        var second = await TestData.AddUser(NationalCode(), ("scope", "reports.view"));
+        using var scope = _factory.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<AppUser>>();
+
+        await users.ReplaceClaimAsync(await users.FindByIdAsync(second), new Claim("scope", "reports.view"), new Claim("scope", "payment-orders.confirm"));
+
+        Assert.Equal(("scope:reports.view", "scope:payment-orders.confirm"), (await Claims(first), await Claims(second)));
     }
 
     [Fact]

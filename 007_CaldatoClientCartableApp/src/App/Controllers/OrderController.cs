@@ -118,7 +118,7 @@ public class OrderController : AppControllerBase
             await _eventService.AddEventAsync(addEventRequest);
 
             var a = request.NumberOfTransactions > 500
-                ? (request.NumberOfTransactions / 1500).ToString()
+                ? Math.Max(3, request.NumberOfTransactions / 1500).ToString()
                 : "3";
 
             Response.Headers.Add("X-Task-Timeout", a);

@@ -109,17 +109,16 @@ namespace Caldato.Client.Cartable.App.App.Controllers
                         LastUpdate = outbox.LastUpdate,
                     });
 
-                // Without a client filter, the list is limited to rows updated since midnight
-                // seven days ago. For a call at 14:00, the window starts at 00:00 seven days
-                // earlier, which is about seven and a half days. With any filter, since is
-                // MinValue and no date limit is added.
+                // Without a client filter, the list is limited to rows updated (or, never updated,
+                // created) since midnight seven days ago. For a call at 14:00, the window starts
+                // at 00:00 seven days earlier, which is about seven and a half days. With any
+                // filter, since is MinValue and no date limit is added.
                 var since = loadOptions.Filter is null ? DateTime.Now.AddDays(-7).Date : DateTime.MinValue.Date;
                 if (since != DateTime.MinValue)
                 {
-                    // This compares LastUpdate, not the DateTime fallback. In SQL a null
-                    // LastUpdate never satisfies >=, so such rows are left out of the default
-                    // window.
-                    typedQuery = typedQuery.Where(o => o.LastUpdate >= since);
+                    // This compares the shown DateTime, so a row with no LastUpdate falls back to
+                    // its creation time.
+                    typedQuery = typedQuery.Where(o => o.DateTime >= since);
                 }
  
                 // Paging, sorting, the client filter and any extra data loading are all left to
@@ -247,7 +246,7 @@ namespace Caldato.Client.Cartable.App.App.Controllers
                 var since = loadOptions.Filter is null ? DateTime.Now.AddDays(-7).Date : DateTime.MinValue.Date;
                 if (since != DateTime.MinValue)
                 {
-                    typedQuery = typedQuery.Where(o => o.LastUpdate >= since);
+                    typedQuery = typedQuery.Where(o => o.DateTime >= since);
                 }
               
 
@@ -305,11 +304,11 @@ namespace Caldato.Client.Cartable.App.App.Controllers
                         LastUpdate = outbox.LastUpdate,
                     });
 
-                // This uses the same seven-day default window as GetAll, keyed on LastUpdate.
+                // This uses the same seven-day default window as GetAll.
                 var since = loadOptions.Filter is null ? DateTime.Now.AddDays(-7).Date : DateTime.MinValue.Date;
                 if (since != DateTime.MinValue)
                 {
-                    typedQuery = typedQuery.Where(o => o.LastUpdate >= since);
+                    typedQuery = typedQuery.Where(o => o.DateTime >= since);
                 }
               
 
@@ -367,11 +366,11 @@ namespace Caldato.Client.Cartable.App.App.Controllers
                         LastUpdate = outbox.LastUpdate,
                     });
 
-                // This uses the same seven-day default window as GetAll, keyed on LastUpdate.
+                // This uses the same seven-day default window as GetAll.
                 var since = loadOptions.Filter is null ? DateTime.Now.AddDays(-7).Date : DateTime.MinValue.Date;
                 if (since != DateTime.MinValue)
                 {
-                    typedQuery = typedQuery.Where(o => o.LastUpdate >= since);
+                    typedQuery = typedQuery.Where(o => o.DateTime >= since);
                 }
 
 
@@ -435,7 +434,7 @@ namespace Caldato.Client.Cartable.App.App.Controllers
                 var since = loadOptions.Filter is null ? DateTime.Now.AddDays(-7).Date : DateTime.MinValue.Date;
                 if (since != DateTime.MinValue)
                 {
-                    typedQuery = typedQuery.Where(o => o.LastUpdate >= since);
+                    typedQuery = typedQuery.Where(o => o.DateTime >= since);
                 }
               
 

@@ -276,8 +276,8 @@ public class UserController : AppControllerBase
         if (!ModelState.IsValid) throw new ApiProblemDetailsException(ModelState, 422);
         try
         {
-            // This id is used only when a new user is created. It is generated before the lookup,
-            // so the same value is also what the response returns.
+            // This id is used only when a new user is created. It is generated before the lookup;
+            // the response returns the saved user's id.
             var id = Guid.NewGuid().ToString();
             // When req.Id matches no user, a new user is created. Any id the caller supplied is
             // then discarded in favour of the generated GUID.
@@ -341,7 +341,7 @@ public class UserController : AppControllerBase
             await SetOrRemoveScope(req.CanAddOrEditPaymentOrder, "payment-orders.write", appUser , claims);
             return new ApiResponse(new
             {
-                Id = id
+                Id = appUser.Id
             });
         }
         catch (ArgumentException e)

@@ -36,9 +36,7 @@ namespace Caldato.Client.Cartable.App.App.Services.Event
                                 .EnableRetryOnFailure()
 
                     );
-                    // Sensitive data logging writes parameter values, including event payloads,
-                    // into the logs.
-                    db.UseSnakeCaseNamingConvention().EnableSensitiveDataLogging().EnableDetailedErrors();
+                    db.UseSnakeCaseNamingConvention().EnableDetailedErrors();
                 });
 
             return services;

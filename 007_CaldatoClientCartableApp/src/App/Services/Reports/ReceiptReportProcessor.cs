@@ -77,7 +77,7 @@ namespace Caldato.Client.Cartable.App.App.Services.Reports
                 TransactionStatus = statusCaption,
                 TransactionStatusBackgroundColorCode = statusColor,
                 FooterCaption = footerCaption,
-                TransactionTime = new PersianDateTime(tr.Timestamp.GetValueOrDefault()).ToString("yyyy/MM/dd HH:mm:ss", null),
+                TransactionTime = tr.Timestamp.HasValue ? new PersianDateTime(tr.Timestamp.Value).ToString("yyyy/MM/dd HH:mm:ss", null) : "-",
             };
 
             var report = new RecieptReport()

@@ -105,9 +105,9 @@ namespace Caldato.Client.Cartable.App.App.Services.Identity.Stores
         public override async Task ReplaceClaimAsync(AppUser user, Claim claim, Claim newClaim, CancellationToken cancellationToken
         )
         {
-            // Matches on type and value across all users, not only this user, and First throws
-            // when no row matches.
-            var item = dbContext.UserClaims.First(x => x.ClaimType == claim.Type && x.ClaimValue == claim.Value);
+            // Matches on type and value among this user's claims; First throws when no row
+            // matches.
+            var item = dbContext.UserClaims.First(x => x.UserId == user.Id && x.ClaimType == claim.Type && x.ClaimValue == claim.Value);
             item.ClaimValue = newClaim.Value;
             item.ClaimType = newClaim.Type;
             await dbContext.SaveChangesAsync(cancellationToken);
