@@ -41,8 +41,8 @@ public class RedisCacheTests
 
         await cache.TransactionAsync(t =>
         {
-            t.StringSetAsync($"{tag}:x", "1");
-            t.StringSetAsync($"{tag}:y", "2");
+            t.StringSetAsync($"{tag}:x", "1", TimeSpan.FromMinutes(1));
+            t.StringSetAsync($"{tag}:y", "2", TimeSpan.FromMinutes(1));
         });
         Assert.Equal("12", await cache.GetAsync($"{tag}:x") + await cache.GetAsync($"{tag}:y"));
         await cache.RemoveAsync($"{tag}:n");
