@@ -108,7 +108,7 @@ namespace Api.Infrastructure.Security.Features.Core
       }
 
       // Country Bases IP restrictions
-      services.TryAddSingleton<ICountryIpRespository, DefaultCountryIpRepository>();
+      services.TryAddSingleton<ICountryIpRepository, DefaultCountryIpRepository>();
 
       return services;
     }

@@ -11,14 +11,14 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
   {
     private readonly RequestDelegate _next;
     private readonly ILogger<IpRestrictionMiddleware> _logger;
-    private readonly ICountryIpRespository _countryIpRespository;
+    private readonly ICountryIpRepository _countryIpRepository;
     private readonly string[] _countries;
 
-    public CountryRestrictionMiddleware(RequestDelegate next, ILogger<IpRestrictionMiddleware> logger, ICountryIpRespository countryIpRespository, string[] countries)
+    public CountryRestrictionMiddleware(RequestDelegate next, ILogger<IpRestrictionMiddleware> logger, ICountryIpRepository countryIpRepository, string[] countries)
     {
       _next = next;
       _logger = logger;
-      _countryIpRespository = countryIpRespository;
+      _countryIpRepository = countryIpRepository;
       _countries = countries;
     }
 
@@ -31,13 +31,13 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
       _logger.LogDebug("Checking {@Country} restriction for {Ip}", _countries, remoteIp);
 
       // allow if it is not in a blocked country
-      var isAllowed = _countryIpRespository.IpIsInCountries(remoteIp, _countries);
+      var isAllowed = _countryIpRepository.IpIsInCountries(remoteIp, _countries);
       // An address with no matching range gets a null country and is therefore rejected.
       if (!isAllowed)
       {
-        var ipCountry = _countryIpRespository.GetIpCountry(remoteIp);
+        var ipCountry = _countryIpRepository.GetIpCountry(remoteIp);
         _logger.LogWarning("{Ip} belongs to {@Country} where is not allowed", remoteIp, ipCountry);
-        context.Response.StatusCode = 403;
+        context.Response.StatusCode = StatusCodes.Status403Forbidden;
         // Returning without calling next short-circuits the pipeline with an empty 403 body.
         return;
       }

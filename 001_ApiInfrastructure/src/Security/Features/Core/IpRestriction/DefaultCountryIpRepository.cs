@@ -11,7 +11,7 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
   /// Maps IPv4 addresses to country codes from a CSV of numeric ranges, loaded lazily once and
   /// cached per address.
   /// </summary>
-  public class DefaultCountryIpRepository : ICountryIpRespository
+  public class DefaultCountryIpRepository : ICountryIpRepository
   {
     private readonly ConcurrentDictionary<long, string> _ipCountryCache = new ConcurrentDictionary<long, string>();
     private List<CountryIpRange> _ipCountryList;

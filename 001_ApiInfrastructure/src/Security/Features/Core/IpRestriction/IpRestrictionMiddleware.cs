@@ -49,7 +49,7 @@ namespace Api.Infrastructure.Security.Features.Core.IpRestriction
       if (badIp)
       {
         _logger.LogWarning("Forbidden Request from Remote IP address: {RemoteIp}", remoteIp);
-        context.Response.StatusCode = 403;
+        context.Response.StatusCode = StatusCodes.Status403Forbidden;
         return;
       }
 
