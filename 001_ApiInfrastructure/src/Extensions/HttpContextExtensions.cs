@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace Api.Infrastructure.Extensions;
 
-public static class HttpContextCollection
+public static class HttpContextExtensions
 {
     /// <summary>
     /// Returns the first claim whose type equals key, or null when the context or the claim is
