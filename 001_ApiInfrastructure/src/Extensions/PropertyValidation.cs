@@ -83,7 +83,7 @@ public static class PropertyValidation
 
             if (char.IsLetter(c))
             {
-                v = (int)c - (int)'A' + 10;
+                v = c - 'A' + 10;
             }
             else
             {
@@ -93,22 +93,22 @@ public static class PropertyValidation
             builder.Append(v);
         }
 
-        var text = builder.ToString();
+        var digits = builder.ToString();
 
-        // Reducing one digit at a time keeps y below 970, so the long digit string never overflows
-        // an int. For the digits 1, 8, 2, 7, y goes 1, 18, 85, 81.
-        var y = int.Parse(text.Substring(0, 1));
+        // Reducing one digit at a time keeps remainder below 970, so the long digit string never
+        // overflows an int. For the digits 1, 8, 2, 7, remainder goes 1, 18, 85, 81.
+        var remainder = int.Parse(digits.Substring(0, 1));
 
-        for (var j = 1; j < text.Length; j++)
+        for (var j = 1; j < digits.Length; j++)
         {
-            var i = int.Parse(text.Substring(j, 1));
-            y *= 10;
-            y += i;
-            y %= 97;
+            var digit = int.Parse(digits.Substring(j, 1));
+            remainder *= 10;
+            remainder += digit;
+            remainder %= 97;
         }
 
         // Valid check digits leave a remainder of exactly 1.
-        return y == 1;
+        return remainder == 1;
     }
 
     public static bool IsValidIsoDateTime(this DateTime date)

@@ -15,7 +15,7 @@ public static class HttpClientFactory
         DefaultPolicy = policy;
     }
 
-    public static System.Net.Http.HttpClient Create(HttpClientPolicyConfiguration? policyConfigs = null, Action<System.Net.Http.HttpClient>? c = null)
+    public static System.Net.Http.HttpClient Create(HttpClientPolicyConfiguration? policyConfigs = null, Action<System.Net.Http.HttpClient>? configureClient = null)
     {
         if (policyConfigs == null)
         {
@@ -53,16 +53,16 @@ public static class HttpClientFactory
         
         var timeoutPolicyWrap = new Microsoft.Extensions.Http.PolicyHttpMessageHandler(timeoutPolicy);            
         
-        var io = new SocketsHttpHandler();
+        var primaryHandler = new SocketsHttpHandler();
 
         if (!string.IsNullOrWhiteSpace(policyConfigs.ProxyAddress))
         {                        
-            io.Proxy =  new WebProxy(policyConfigs.ProxyAddress);
+            primaryHandler.Proxy =  new WebProxy(policyConfigs.ProxyAddress);
         }      
         
         if (policyConfigs.IgnoreCertificateValidationErrors)
         {
-            io.SslOptions = new System.Net.Security.SslClientAuthenticationOptions()
+            primaryHandler.SslOptions = new System.Net.Security.SslClientAuthenticationOptions()
             {
                 RemoteCertificateValidationCallback = (_, _, _, _) => true
             };
@@ -91,18 +91,18 @@ public static class HttpClientFactory
 
         if (policyConfigs.AddDataDogTrace)
         {
-            logHandler.InnerHandler = new DataDogTraceDelegatingHandler(io);
+            logHandler.InnerHandler = new DataDogTraceDelegatingHandler(primaryHandler);
         }
         else
         {
-            logHandler.InnerHandler = io;   
+            logHandler.InnerHandler = primaryHandler;   
         }
 
         var httpClient = new System.Net.Http.HttpClient(timeoutPolicyWrap);
 
-        if (c != null)
+        if (configureClient != null)
         {
-            c(httpClient);
+            configureClient(httpClient);
         }
         return httpClient;
     }

@@ -17,7 +17,6 @@ public static class HttpClientTypedResponseExtensions
             return null;
         }
         
-        var paginationInfo = JsonSerializer.Deserialize<ResultPaginationInfo>(pagination!);
-        return paginationInfo;
+        return JsonSerializer.Deserialize<ResultPaginationInfo>(pagination!);
     }
 }

@@ -18,7 +18,7 @@ public static class HttpRequestExtensions
         }
         if (req.Headers.ContainsKey("X-Forwarded-Host"))
         {
-            originalHost =  (string)req.Headers["X-Forwarded-Host"];
+            originalHost = req.Headers["X-Forwarded-Host"];
         }
         
         return new Uri($"{req.Scheme}://{originalHost}/{basePath}");      

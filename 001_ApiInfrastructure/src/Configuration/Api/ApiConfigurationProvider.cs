@@ -49,15 +49,15 @@ public class ApiConfigurationProvider : ConfigurationProvider, IDisposable
                     "", throwOnUnsuccessfullResult: true))
                 .Result;
 
-            var final = string.Empty;
+            var prefix = string.Empty;
             // The BasePath prefix is built in a local, so Source.BasePath is never changed. For
             // example "App" becomes "App:".
             if (!string.IsNullOrWhiteSpace(Source.BasePath))
             {
-                final = Source.BasePath;
-                if (!final.EndsWith(":"))
+                prefix = Source.BasePath;
+                if (!prefix.EndsWith(":"))
                 {
-                    final += ":";
+                    prefix += ":";
                 }
             }
 
@@ -65,7 +65,7 @@ public class ApiConfigurationProvider : ConfigurationProvider, IDisposable
             foreach (var (key, value) in values)
             {
                 // Dictionary.Add throws if two parsed keys give the same prefixed key.
-                Data.Add(final + key, value);
+                Data.Add(prefix + key, value);
             }
         }
         catch (Exception e)

@@ -35,5 +35,5 @@ public class ApiDocumentationMetadataAttribute : Attribute
 
     public string[] SecurityScopes { get; set; }
 
-    public int SucceedResponseStatusCode { get; set; } = 200;
+    public int SucceedResponseStatusCode { get; set; } = StatusCodes.Status200OK;
 }

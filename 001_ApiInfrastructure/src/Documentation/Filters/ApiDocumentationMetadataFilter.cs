@@ -96,42 +96,42 @@ namespace Api.Infrastructure.Documentation.Filters
             // its TryAdd method twice.
             if (attribute.OtherResponsesStatusCodes != null)
             {
-                if (attribute.OtherResponsesStatusCodes.Contains(400))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status400BadRequest))
                 {
                     TryAddDefault400Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(401))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status401Unauthorized))
                 {
                     TryAddDefault401Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(403))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status403Forbidden))
                 {
                     TryAddDefault403Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(404))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status404NotFound))
                 {
                     TryAddDefault404Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(422))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status422UnprocessableEntity))
                 {
                     TryAddDefault422Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(429))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status429TooManyRequests))
                 {
                     TryAddDefault429Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(500))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status500InternalServerError))
                 {
                     TryAddDefault500Response(operation, context);
                 }
 
-                if (attribute.OtherResponsesStatusCodes.Contains(503))
+                if (attribute.OtherResponsesStatusCodes.Contains(StatusCodes.Status503ServiceUnavailable))
                 {
                     TryAddDefault503Response(operation, context);
                 }
@@ -139,42 +139,42 @@ namespace Api.Infrastructure.Documentation.Filters
 
             if (data?.OtherResponses != null)
             {
-                if (data.OtherResponses.Contains(400))
+                if (data.OtherResponses.Contains(StatusCodes.Status400BadRequest))
                 {
                     TryAddDefault400Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(401))
+                if (data.OtherResponses.Contains(StatusCodes.Status401Unauthorized))
                 {
                     TryAddDefault401Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(403))
+                if (data.OtherResponses.Contains(StatusCodes.Status403Forbidden))
                 {
                     TryAddDefault403Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(404))
+                if (data.OtherResponses.Contains(StatusCodes.Status404NotFound))
                 {
                     TryAddDefault404Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(422))
+                if (data.OtherResponses.Contains(StatusCodes.Status422UnprocessableEntity))
                 {
                     TryAddDefault422Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(429))
+                if (data.OtherResponses.Contains(StatusCodes.Status429TooManyRequests))
                 {
                     TryAddDefault429Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(500))
+                if (data.OtherResponses.Contains(StatusCodes.Status500InternalServerError))
                 {
                     TryAddDefault500Response(operation, context);
                 }
 
-                if (data.OtherResponses.Contains(503))
+                if (data.OtherResponses.Contains(StatusCodes.Status503ServiceUnavailable))
                 {
                     TryAddDefault503Response(operation, context);
                 }

@@ -138,7 +138,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(400)
+                    Example = GetDefaultResponseExample(StatusCodes.Status400BadRequest)
                 }
             }
         });
@@ -165,7 +165,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(401)
+                    Example = GetDefaultResponseExample(StatusCodes.Status401Unauthorized)
                 }
             }
         });
@@ -191,7 +191,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(403)
+                    Example = GetDefaultResponseExample(StatusCodes.Status403Forbidden)
                 }
             }
         });
@@ -219,7 +219,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(404)
+                    Example = GetDefaultResponseExample(StatusCodes.Status404NotFound)
                 }
             }
         });
@@ -245,7 +245,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(422)
+                    Example = GetDefaultResponseExample(StatusCodes.Status422UnprocessableEntity)
                 }
             }
         });
@@ -272,7 +272,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(429)
+                    Example = GetDefaultResponseExample(StatusCodes.Status429TooManyRequests)
                 }
             }
         });
@@ -297,7 +297,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(500)
+                    Example = GetDefaultResponseExample(StatusCodes.Status500InternalServerError)
                 }
             }
         });
@@ -324,7 +324,7 @@ public abstract class BaseOperationFilter : IOperationFilter
                 ["application/json"] = new OpenApiMediaType
                 {
                     Schema = schema,
-                    Example = GetDefaultResponseExample(503)
+                    Example = GetDefaultResponseExample(StatusCodes.Status503ServiceUnavailable)
                 }
             }
         });

@@ -14,15 +14,15 @@ namespace Api.Infrastructure.HealthChecks.DataSources;
 /// </summary>
 public class CustomCodeHealthCheck : IHealthCheck
 {
-    private readonly Func<IServiceProvider, HealthCheckContext, CancellationToken, Task<HealthCheckResult>> _healthCheckContext;
+    private readonly Func<IServiceProvider, HealthCheckContext, CancellationToken, Task<HealthCheckResult>> _check;
 
     public IServiceProvider ServiceProvider { get; }
 
     public CustomCodeHealthCheck(
         IServiceProvider serviceProvider,
-        Func<IServiceProvider, HealthCheckContext, CancellationToken, Task<HealthCheckResult>> healthCheckContext)
+        Func<IServiceProvider, HealthCheckContext, CancellationToken, Task<HealthCheckResult>> check)
     {
-        _healthCheckContext = healthCheckContext;
+        _check = check;
         ServiceProvider = serviceProvider;
     }
 
@@ -32,6 +32,6 @@ public class CustomCodeHealthCheck : IHealthCheck
     /// </summary>
     public Task<HealthCheckResult> CheckHealthAsync(HealthCheckContext context, CancellationToken cancellationToken = default)
     {
-        return _healthCheckContext(ServiceProvider, context, cancellationToken);
+        return _check(ServiceProvider, context, cancellationToken);
     }
 }

@@ -59,10 +59,10 @@ namespace Api.Infrastructure.Notification.Sms
             services.AddTransient<ISmsService, SmsService>();
             // Options are read when the client is built, so a missing or relative endpoint fails
             // then, not at startup.
-            services.AddHttpClient<ISmsService, SmsService>((s, p) =>
+            services.AddHttpClient<ISmsService, SmsService>((serviceProvider, client) =>
             {
-                var config = s.GetRequiredService<IOptions<SmsServiceOptions>>().Value;
-                p.BaseAddress = new Uri(config.SmsServiceEndpoint);
+                var config = serviceProvider.GetRequiredService<IOptions<SmsServiceOptions>>().Value;
+                client.BaseAddress = new Uri(config.SmsServiceEndpoint);
             }).ConfigureAppPolicies();
             return services;
         }

@@ -161,7 +161,7 @@ public class CookieAuthenticationProvider : AuthenticationProvider
                         {
                             Log.Information("Access denied ");
 
-                            ctx.Response.StatusCode = 403;
+                            ctx.Response.StatusCode = StatusCodes.Status403Forbidden;
                             return ctx.Response.WriteHtmlAsync("<h2 style='color: red;'>دسترسی غیر مجاز</h2>");
                         }
                     }
@@ -201,7 +201,7 @@ public class CookieAuthenticationProvider : AuthenticationProvider
 
                                 // Clears anything already written so the 401 carries no body.
                                 context.Response.Clear();
-                                context.Response.StatusCode = 401;
+                                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                                 return Task.FromResult(0);
                             }
                         }

@@ -78,8 +78,8 @@ public class OpenIdAuthenticationProvider : AuthenticationProvider
 
             // Scope must not be null; a null value throws here. Scopes are space-separated, and
             // runs of spaces yield no empty entries.
-            foreach (var a in Scope.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries))
-                o.Scope.Add(a);
+            foreach (var scope in Scope.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries))
+                o.Scope.Add(scope);
             
             o.SaveTokens = SaveTokens;
             o.ClientId = ClientId;
@@ -193,7 +193,7 @@ public class OpenIdAuthenticationProvider : AuthenticationProvider
                         // redirecting to SignedOutRedirectUri rather than showing an error page.
                         Log.Information(ctx.Failure, "Remote failure, re-routing to home");
                         ctx.Response.Clear();
-                        ctx.Response.StatusCode = 302;
+                        ctx.Response.StatusCode = StatusCodes.Status302Found;
                         // If SignedOutRedirectUri is unset, the 302 carries an empty location
                         // header.
                         ctx.Response.Headers["location"] = SignedOutRedirectUri;
@@ -270,7 +270,7 @@ public class OpenIdAuthenticationProvider : AuthenticationProvider
                         {
                             Log.Information($"Api Request, returning 401 instead ");
                             ctx.Response.Clear();
-                            ctx.Response.StatusCode = 401;
+                            ctx.Response.StatusCode = StatusCodes.Status401Unauthorized;
                             // HandleResponse stops the library from writing its own redirect after
                             // the 401.
                             ctx.HandleResponse();

@@ -58,10 +58,10 @@ namespace Api.Infrastructure.Security.Features.Core.ContentSecurityPolicy
 
       if (AllowedSchemas != null)
       {
-        foreach (var key in AllowedSchemas)
+        foreach (var schema in AllowedSchemas)
         {
           // Each entry renders as "key: values", e.g. key "data" with no values gives " data: ".
-          result.Append(" " + key.Key + ": " + string.Join(" ", key.Value ?? new List<string>()));
+          result.Append(" " + schema.Key + ": " + string.Join(" ", schema.Value ?? new List<string>()));
         }
       }
 
