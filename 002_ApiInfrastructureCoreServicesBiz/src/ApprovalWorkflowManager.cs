@@ -117,10 +117,10 @@ public class ApprovalWorkflowManager
         }
 
         // This is the current step's Order. The next step is the smallest Order greater than it.
-        var nextOrder = stateToApproval.Order;
+        var currentOrder = stateToApproval.Order;
         // Approving the step with the highest Order completes the process. For example, with
         // orders 1, 2 and 3, approving step 3 finishes it.
-        var isCompleted = wd.Steps.Max(x => x.Order) == nextOrder;
+        var isCompleted = wd.Steps.Max(x => x.Order) == currentOrder;
         // Copies the history into a new list. Assigning a new list lets EF see the JSON value as
         // changed when it is saved.
         wi.ApprovalHistory = wi.ApprovalHistory.ToList();
@@ -146,7 +146,7 @@ public class ApprovalWorkflowManager
             }
             else
             {
-                var nextState = wd.Steps.Where(x => x.Order > nextOrder).OrderBy(x => x.Order).First();
+                var nextState = wd.Steps.Where(x => x.Order > currentOrder).OrderBy(x => x.Order).First();
                 wi.StateName = nextState.StateName;
                 wi.StateTitle = nextState.StateTitle;
                 wi.AssigneeClaimValue = nextState.RequiredClaim.Value;
