@@ -34,11 +34,10 @@ public class EntityFrameworkEventStore : IEventStore, IQueryableEventStore
     {
 
         // The query runs synchronously here; the returned task is already complete.
-        Task<List<Event>> r = Task.FromResult(
+        return Task.FromResult(
             _dbContext.Events.Where(x => x.Subject == subject && x.SubjectId == subjectId)
              .ToList()
         );
-        return r;
     }
 
     public Event? GetById(long id)

@@ -60,8 +60,6 @@ namespace Api.Infrastructure.EventServices;
                         .ToList();
         
        
-         var res = new ApiResponse(events, 200);
-
-        return Task.FromResult(res);
+        return Task.FromResult(new ApiResponse(events, StatusCodes.Status200OK));
         }
     }

@@ -12,7 +12,7 @@ namespace Api.Infrastructure.EventServices
         /// <summary>
         /// A size of 0 passes the range and gives an empty page.
         /// </summary>
-        [System.ComponentModel.DataAnnotations.Range(0, 100)]
+        [System.ComponentModel.DataAnnotations.Range(0, maxPageSize)]
         public int PageSize
         {
             get
