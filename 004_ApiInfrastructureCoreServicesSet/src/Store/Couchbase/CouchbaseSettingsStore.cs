@@ -25,12 +25,11 @@ public class CouchbaseSettingsStore : ISettingsStore
   /// </summary>
   private async Task<global::Couchbase.KeyValue.ICouchbaseCollection> GetCollection()
   {
-    string s = _options.Value.IsSecure ? "s" : string.Empty;
-    var cluster = await Cluster.ConnectAsync($"couchbase{s}://{_options.Value.Host}", _options.Value.UserName, _options.Value.Password);
+    string schemeSuffix = _options.Value.IsSecure ? "s" : string.Empty;
+    var cluster = await Cluster.ConnectAsync($"couchbase{schemeSuffix}://{_options.Value.Host}", _options.Value.UserName, _options.Value.Password);
     var bucket = await cluster.BucketAsync(_options.Value.Bucket);
     var scope = await bucket.ScopeAsync(_options.Value.Scope);
-    var collection = await scope.CollectionAsync(_options.Value.Collection);
-    return collection;
+    return await scope.CollectionAsync(_options.Value.Collection);
   }
   public async Task SetValue(string key, string value)
   {
