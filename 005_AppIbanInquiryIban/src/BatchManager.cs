@@ -34,21 +34,21 @@ namespace App.IbanInquiry.Iban
 
             _batchIbanInquiryDbContext.BatchIbanInquiryRequests.Add(batch);
 
-            foreach (var m in ibans)
+            foreach (var request in ibans)
             {
-                BatchIbanInquiryRequestItemEntity status = new()
+                BatchIbanInquiryRequestItemEntity item = new()
                 {
-                    Description = m.Description, 
-                    Iban = m.DestinationIban, 
+                    Description = request.Description, 
+                    Iban = request.DestinationIban, 
                     BatchId = batch.Id, 
-                    PaymentNumber = m.PaymentNumber, 
-                    ReasonCode = m.ReasonCode,
-                    Amount = m.Amount, 
-                    TrackingId = m.TrackingId, 
+                    PaymentNumber = request.PaymentNumber, 
+                    ReasonCode = request.ReasonCode,
+                    Amount = request.Amount, 
+                    TrackingId = request.TrackingId, 
                     Status = "REGISTERED",
                     CreationDateTime = DateTime.Now 
                 };
-                _batchIbanInquiryDbContext.BatchIbanInquiryRequestItems.Add(status);
+                _batchIbanInquiryDbContext.BatchIbanInquiryRequestItems.Add(item);
             }
             // Nothing is written until this point, so a failure here leaves neither the batch nor
             // any of its items saved.
@@ -62,8 +62,7 @@ namespace App.IbanInquiry.Iban
         /// </summary>
         public async Task<IQueryable<BatchIbanInquiryRequestEntity>> GetClientBatchesAsQuery(string clientId)
         {
-            var q = _batchIbanInquiryDbContext.BatchIbanInquiryRequests.Where(x => x.ClientId == clientId);
-            return q;
+            return _batchIbanInquiryDbContext.BatchIbanInquiryRequests.Where(x => x.ClientId == clientId);
         }
 
         public async Task<IQueryable<BatchIbanInquiryRequestEntity>> GetBatchesAsQuery()
@@ -75,8 +74,7 @@ namespace App.IbanInquiry.Iban
         /// </summary>
         public async Task<IQueryable<BatchIbanInquiryRequestItemEntity>> GetBatchItemsAsQuery(Guid batchId)
         {
-            var q = _batchIbanInquiryDbContext.BatchIbanInquiryRequestItems.Where(x => x.BatchId == batchId);
-            return q;
+            return _batchIbanInquiryDbContext.BatchIbanInquiryRequestItems.Where(x => x.BatchId == batchId);
         }
 
 

@@ -32,7 +32,7 @@ namespace App.IbanInquiry.Iban.Entities
 
         /// <summary>
         /// Set from the request count when the batch is added; ProcessedCount starts at zero and is
-        /// never raised in the shown code.
+        /// never raised in this project.
         /// </summary>
         public int TotalCount { get; set; } = 0;
 
