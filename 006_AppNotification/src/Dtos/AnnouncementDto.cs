@@ -18,7 +18,7 @@ namespace App.Notification.Dtos
 		public string PriorityTitle { get; set; }
 
 		/// <summary>
-		/// Holds the announcement's publish date under a different name than the entity property.
+		/// Holds the announcement's creation date (CreatedOn) under a different name than the entity property.
 		/// </summary>
 		public DateTime DateTime { get; set; }
 
