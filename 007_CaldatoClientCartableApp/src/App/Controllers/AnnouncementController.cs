@@ -76,14 +76,14 @@ public class AnnouncementController : AppControllerBase
 		var announcement = _announcementService.GetAnnouncement(id);
 
 		if (announcement == null)
-			throw new ApiProblemDetailsException("NotFound", 404);
+			throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
 
 		var userInfo = await _currentUserInfoAccessor.GetCurrentUserInfoAsync();
 		var userId = userInfo.UserName;
 
 		if (announcement.SubjectId != null &&
 			announcement.SubjectId != userId)	// All cartables, user cartable
-			throw new ApiProblemDetailsException("NotFound", 404);
+			throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
 
 		return Ok(announcement);
 	}
@@ -172,12 +172,12 @@ public class AnnouncementController : AppControllerBase
 		var userId = userInfo.UserName;
 
 		if (announcement == null)
-			throw new ApiProblemDetailsException("NotFound", 404);
+			throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
 
 		if (announcement.SubjectId != null && 
 			announcement.SubjectId != clientId && 
 			announcement.SubjectId != userId)	// All cartables, client cartable, user cartable
-			throw new ApiProblemDetailsException("NotFound", 404);
+			throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
 
 		return Ok(announcement);
 	}

@@ -60,14 +60,11 @@ namespace Caldato.Client.Cartable.App.App.Controllers
             
             var secret = client.Properties.First(x => x.Key == "ClientSecret").Value;
 
-            string response;
-            
             // The token comes from the client-credentials flow using the client's stored secret
             // and is returned to the caller unwrapped.
-            var rs = await _authServerConnect.RequestClientCredentialsTokenAsync(clientId, secret);
-            response = rs;
+            var token = await _authServerConnect.RequestClientCredentialsTokenAsync(clientId, secret);
             
-            return Ok(response);
+            return Ok(token);
         }
     }
 }

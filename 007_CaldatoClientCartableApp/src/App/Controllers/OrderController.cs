@@ -117,11 +117,11 @@ public class OrderController : AppControllerBase
 
             await _eventService.AddEventAsync(addEventRequest);
 
-            var a = request.NumberOfTransactions > 500
+            var taskTimeout = request.NumberOfTransactions > 500
                 ? Math.Max(3, request.NumberOfTransactions / 1500).ToString()
                 : "3";
 
-            Response.Headers.Add("X-Task-Timeout", a);
+            Response.Headers.Add("X-Task-Timeout", taskTimeout);
             return new ApiResponse(data);
         }
 
@@ -219,10 +219,10 @@ public class OrderController : AppControllerBase
             await _approvalWorkflowManager.GetWorkflowInstanceBySubjectIdAsync(
                 "order", orderId);
 
-        var near = workflowInstance?.IsCompleted ?? true;
+        var isCompleted = workflowInstance?.IsCompleted ?? true;
         var isApproved = workflowInstance == null ? request.IsApproved : workflowInstance.IsApproved ?? false;
 
-        if (!near)
+        if (!isCompleted)
         {
             await _eventService.AddEventAsync(new AddEventRequest
             {
@@ -235,10 +235,10 @@ public class OrderController : AppControllerBase
             });
 
             workflowInstance = await _approvalWorkflowManager.MakeApprovalAsync(workflowInstance!.Id, request.IsApproved);
-            near = workflowInstance.IsCompleted;
+            isCompleted = workflowInstance.IsCompleted;
             isApproved = workflowInstance.IsApproved ?? false;
         }
-        if (near)
+        if (isCompleted)
         {
             using var client = _httpClientFactory.CreateClient("bulk-order");
 

@@ -21,6 +21,6 @@ public class ReasonController : AppControllerBase {
     public async Task<ApiResponse> GetReasons()
     {
         var result = _configuration.GetSection("PaymentReasons").Get<List<PaymentReason>>();
-        return new ApiResponse(result, 200);
+        return new ApiResponse(result, StatusCodes.Status200OK);
     }
 }

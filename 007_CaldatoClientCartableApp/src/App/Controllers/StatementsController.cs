@@ -63,7 +63,7 @@ namespace Caldato.Client.Cartable.App.App.Controllers {
                 hasAccess = true;
 
             if (!hasAccess)
-                throw new ApiProblemDetailsException("Forbidden", 403);
+                throw new ApiProblemDetailsException("Forbidden", StatusCodes.Status403Forbidden);
 
             var result = _transactionManagementDbContext.VwAccStatements
                 .Where(s => s.Iban == iban)

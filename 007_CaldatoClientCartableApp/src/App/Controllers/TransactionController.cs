@@ -52,13 +52,13 @@ namespace Caldato.Client.Cartable.App.App.Controllers
             // does not show whether the id exists elsewhere.
             if (order == null || order.ClientId != clientId)
             {
-                throw new ApiProblemDetailsException("NotFound", 404);
+                throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
             }
 
             // This is true as soon as at least one row in the view carries this order id. It does
             // not look at the status of those rows.
             var isTransactionLoaded = _transactionManagementDbContext.VwTransactions.Any(x => x.OrderId == orderId);
-            return new ApiResponse(isTransactionLoaded, 200);
+            return new ApiResponse(isTransactionLoaded, StatusCodes.Status200OK);
         }
 
         /// <summary>
@@ -133,13 +133,12 @@ namespace Caldato.Client.Cartable.App.App.Controllers
             }
         }
         /// <summary>
-        /// Despite the method name, this route returns the PDF receipt. It shares its name with the
-        /// events action as an overload, and the routes tell them apart.
+        /// This route returns the PDF receipt of the transaction.
         /// </summary>
         [HttpGet("clients/{clientId}/transactions/{transactionId}/receipt/pdf")]
         [AutoWrapIgnore]
         [Authorize(Policy = "canViewReports")]
-        public async Task<IActionResult> GetTransactionEvents([FromRoute] string clientId,
+        public async Task<IActionResult> GetTransactionReceipt([FromRoute] string clientId,
             [FromRoute] string transactionId)
         {
             VerifyClientId(clientId);

@@ -90,7 +90,7 @@ public class UserController : AppControllerBase
         catch (Exception e)
         {
             _logger.Error(e, "Unhandled Exception");
-            return StatusCode(500);
+            return StatusCode(StatusCodes.Status500InternalServerError);
         }
     }
 
@@ -122,7 +122,7 @@ public class UserController : AppControllerBase
         catch (Exception e)
         {
             _logger.Error(e, "Unhandled Exception");
-            return StatusCode(500);
+            return StatusCode(StatusCodes.Status500InternalServerError);
         }
     }
 
@@ -134,12 +134,12 @@ public class UserController : AppControllerBase
         try
         {
             var appUser = await _userManager.FindByIdAsync(id);
-            if (appUser == null) throw new ApiProblemDetailsException("UserNotFound" , 404);
+            if (appUser == null) throw new ApiProblemDetailsException("UserNotFound" , StatusCodes.Status404NotFound);
             await VerifyUserBelongToCurrentClient(appUser);
             var claims = await _userManager.GetClaimsAsync(appUser);
             // A second check against the exact route clientId: the user may belong to one of the
             // caller's clients, but it must be this one.
-            if (!claims.Any(x => x.Type == "clientId" && x.Value == clientId)) throw new ApiProblemDetailsException("UserNotFound" , 404);
+            if (!claims.Any(x => x.Type == "clientId" && x.Value == clientId)) throw new ApiProblemDetailsException("UserNotFound" , StatusCodes.Status404NotFound);
             var userDto = new UserDto() { Id = id , FirstName = appUser.FirstName , LastName = appUser.LastName , Email = appUser.Email , NationalCode = appUser.NationalCode , MobileNumber = appUser.MobileNumber};
             // Each permission flag is true when the user holds a "scope" claim with that value.
             userDto.CanViewReports = claims.FirstOrDefault(x => x.Type == "scope" && x.Value == "reports.view") != null;
@@ -152,7 +152,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Bad argument exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 400 ,
+                Status = StatusCodes.Status400BadRequest ,
                 Title = "Bad request" ,
                 Detail = "خطا: درخواست نامعتبر"
             });
@@ -162,7 +162,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 500 ,
+                Status = StatusCodes.Status500InternalServerError ,
                 Title = "RuntimeException" ,
                 Detail = "خطا در پردازش درخواست.لطفا با مدیر سیستم تماس بگیرید."
             });
@@ -177,7 +177,7 @@ public class UserController : AppControllerBase
     {
         var claims = await _userManager.GetClaimsAsync(appUser);
         var clientIds = GetUserClientIds();
-        if (!claims.Any(x => x.Type == "clientId" && clientIds.Contains(x.Value))) throw new ApiProblemDetailsException("NotFound", 404);
+        if (!claims.Any(x => x.Type == "clientId" && clientIds.Contains(x.Value))) throw new ApiProblemDetailsException("NotFound", StatusCodes.Status404NotFound);
     }
 
     [HttpGet("clients/{clientId}/users/source-ibans")]
@@ -202,7 +202,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Bad argument exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 400 ,
+                Status = StatusCodes.Status400BadRequest ,
                 Title = "Bad request" ,
                 Detail = "خطا: درخواست نامعتبر"
             });
@@ -212,7 +212,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 500 ,
+                Status = StatusCodes.Status500InternalServerError ,
                 Title = "RuntimeException" ,
                 Detail = "خطا در پردازش درخواست.لطفا با مدیر سیستم تماس بگیرید."
             });
@@ -251,7 +251,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Bad argument exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 400 ,
+                Status = StatusCodes.Status400BadRequest ,
                 Title = "Bad request" ,
                 Detail = "خطا: درخواست نامعتبر"
             });
@@ -261,7 +261,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 500 ,
+                Status = StatusCodes.Status500InternalServerError ,
                 Title = "RuntimeException" ,
                 Detail = "خطا در پردازش درخواست.لطفا با مدیر سیستم تماس بگیرید."
             });
@@ -273,7 +273,7 @@ public class UserController : AppControllerBase
     public async Task<ApiResponse> Save([FromRoute]string clientId , [FromBody]UserDto req)
     {
         VerifyClientId(clientId);
-        if (!ModelState.IsValid) throw new ApiProblemDetailsException(ModelState, 422);
+        if (!ModelState.IsValid) throw new ApiProblemDetailsException(ModelState, StatusCodes.Status422UnprocessableEntity);
         try
         {
             // This id is used only when a new user is created. It is generated before the lookup;
@@ -303,7 +303,7 @@ public class UserController : AppControllerBase
                     return new ApiResponse(new
                     {
                         Errors = identityResult.Errors
-                    } , statusCode: 422);
+                    } , statusCode: StatusCodes.Status422UnprocessableEntity);
                 }
             }
             else
@@ -322,7 +322,7 @@ public class UserController : AppControllerBase
                     return new ApiResponse(new
                     {
                         Errors = identityResult.Errors
-                    } , statusCode: 422);
+                    } , statusCode: StatusCodes.Status422UnprocessableEntity);
                 }
             }
 
@@ -349,7 +349,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Bad argument exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 400 ,
+                Status = StatusCodes.Status400BadRequest ,
                 Title = "Bad request" ,
                 Detail = "خطا: درخواست نامعتبر"
             });
@@ -359,7 +359,7 @@ public class UserController : AppControllerBase
             _logger.Error(e, "Unhandled Exception");
             throw new ApiProblemDetailsException(new ProblemDetails()
             {
-                Status = 500 ,
+                Status = StatusCodes.Status500InternalServerError ,
                 Title = "RuntimeException" ,
                 Detail = "خطا در پردازش درخواست.لطفا با مدیر سیستم تماس بگیرید."
             });
@@ -375,18 +375,18 @@ public class UserController : AppControllerBase
     {
         if (mustSet)
         {
-            var canViewReportsClaim = claims.FirstOrDefault(x => x.Type == "scope" && x.Value == scopeName);
-            if (canViewReportsClaim == null)
+            var scopeClaim = claims.FirstOrDefault(x => x.Type == "scope" && x.Value == scopeName);
+            if (scopeClaim == null)
             {
                 await _userManager.AddClaimAsync(appUser , new Claim("scope" , scopeName));
             }
         }
         else
         {
-            var canViewReportsClaim = claims.FirstOrDefault(x => x.Type == "scope" && x.Value == scopeName);
-            if (canViewReportsClaim != null)
+            var scopeClaim = claims.FirstOrDefault(x => x.Type == "scope" && x.Value == scopeName);
+            if (scopeClaim != null)
             {
-                await _userManager.RemoveClaimAsync(appUser , canViewReportsClaim);
+                await _userManager.RemoveClaimAsync(appUser , scopeClaim);
             }
         }
     }
@@ -420,7 +420,7 @@ public class UserController : AppControllerBase
         catch (Exception e)
         {
             _logger.Error(e, "Unhandled Exception");
-            return StatusCode(500);
+            return StatusCode(StatusCodes.Status500InternalServerError);
         }
     }
 
@@ -430,7 +430,7 @@ public class UserController : AppControllerBase
     {
         VerifyClientId(clientId);
         var user = await _userManager.FindByIdAsync(id);
-        if (user == null) throw new ApiProblemDetailsException("UserNotFound", 404);
+        if (user == null) throw new ApiProblemDetailsException("UserNotFound", StatusCodes.Status404NotFound);
         await VerifyUserBelongToCurrentClient(user);
         return new ApiResponse(new
         {
@@ -444,7 +444,7 @@ public class UserController : AppControllerBase
     {
         VerifyClientId(clientId);
         var user = await _userManager.FindByIdAsync(id);
-        if (user == null) throw new ApiProblemDetailsException("UserNotFound" , 404);
+        if (user == null) throw new ApiProblemDetailsException("UserNotFound" , StatusCodes.Status404NotFound);
         await VerifyUserBelongToCurrentClient(user);
         // LogonEnabled is the flag that enables or disables the user. The result of UpdateAsync is
         // not inspected before answering.
@@ -471,7 +471,7 @@ public class UserController : AppControllerBase
         // null, which never equals a stored hash and is rejected as 422.
         if (currentSecret != requestDto.CurrentClientSecret?.Sha256()) throw new ApiProblemDetailsException(new ProblemDetails()
         {
-            Status = 422 ,
+            Status = StatusCodes.Status422UnprocessableEntity ,
             Title = "InvalidClientSecret" ,
             Detail = "Client Secret فعلی صحیح نمی باشد"
         });
@@ -491,7 +491,7 @@ public class UserController : AppControllerBase
     {
         VerifyClientId(clientId);
         var user = await _userManager.FindByIdAsync(userId);
-        if (user == null) throw new ApiProblemDetailsException("UserNotFound", 404);
+        if (user == null) throw new ApiProblemDetailsException("UserNotFound", StatusCodes.Status404NotFound);
         await VerifyUserBelongToCurrentClient(user);
         // An existing password must be removed first, because AddPasswordAsync fails for a user
         // who already has one.
@@ -499,13 +499,13 @@ public class UserController : AppControllerBase
         {
             var removePasswordIdentityResult = await _userManager.RemovePasswordAsync(user);
             // Only the first Identity error description is reported, as the title of the 422.
-            if (!removePasswordIdentityResult.Succeeded) throw new ApiProblemDetailsException(new ProblemDetails(){Status = 422 , Title = removePasswordIdentityResult.Errors.FirstOrDefault()?.Description });
+            if (!removePasswordIdentityResult.Succeeded) throw new ApiProblemDetailsException(new ProblemDetails(){Status = StatusCodes.Status422UnprocessableEntity , Title = removePasswordIdentityResult.Errors.FirstOrDefault()?.Description });
         }
         // A 10-character random password is returned in the response, once, and is not stored
         // anywhere else in plain form.
         var newPassword = RandomPassword.Generate(10);
         var identityResult = await _userManager.AddPasswordAsync(user , newPassword);
-        if (!identityResult.Succeeded) throw new ApiProblemDetailsException(new ProblemDetails(){Status = 422 , Title = identityResult.Errors.FirstOrDefault()?.Description });
+        if (!identityResult.Succeeded) throw new ApiProblemDetailsException(new ProblemDetails(){Status = StatusCodes.Status422UnprocessableEntity , Title = identityResult.Errors.FirstOrDefault()?.Description });
         return new ApiResponse(new
         {
             NewPassword = newPassword

@@ -55,7 +55,7 @@ namespace Caldato.Client.Cartable.App.App.Controllers
             VerifyClientId(clientId);
             var workflowDefinition = await _approvalWorkflowManager.GetWorkflowDefinitionAsync(clientId);
             // Users holding the payment-orders.write scope claim can be offered as approvers.
-            var userWithPemission = _appIdentityDbContext.Users
+            var usersWithPermission = _appIdentityDbContext.Users
                 .Where(o => o.Claims.Any(x => x.ClaimType == "scope" && x.ClaimValue == "payment-orders.write"))
                 .Select(x => x.Id)
                 .ToList();
@@ -66,14 +66,14 @@ namespace Caldato.Client.Cartable.App.App.Controllers
             {
                 return new ApiResponse(new WorkflowDefinitionDetailDto()
                 {
-                    UsersWithAddPermission = userWithPemission
+                    UsersWithAddPermission = usersWithPermission
                 });
 
             }
 
             var res = new WorkflowDefinitionDetailDto()
             {
-                UsersWithAddPermission = userWithPemission,
+                UsersWithAddPermission = usersWithPermission,
                 Steps = workflowDefinition.Steps.Select((x) => new ApprovementStepDto
                 {
                     StepTitle = x.StateTitle,
