@@ -36,12 +36,6 @@ namespace DevExpress.Drawing
             }
         }
 
-        public IList<string> GetFonts()
-        {
-            lock (_fonts)
-                return _fonts.Keys.ToList();
-        }
-
         // A family that was not added falls back to the last added font, or to the system fonts when none was added.
         internal sealed class Resolver : IFontResolver
         {

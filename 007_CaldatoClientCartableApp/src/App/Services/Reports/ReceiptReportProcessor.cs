@@ -101,7 +101,6 @@ namespace Caldato.Client.Cartable.App.App.Services.Reports
             {
                 c.Font = font;
             }
-            var fonts = DXFontRepository.Instance.GetFonts();
             await report.ExportToPdfAsync(ms);
             // Rewinds so the caller reads the PDF from its start.
             ms.Seek(0, SeekOrigin.Begin);
