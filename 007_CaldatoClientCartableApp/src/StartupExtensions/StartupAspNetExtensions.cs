@@ -47,17 +47,17 @@ public static class StartupAspNetExtensions
     {
         // Authorization is required on both attribute-routed controllers and the conventional
         // api/v1 route.
-        var e = endpoints.MapControllers();
+        var controllerEndpoints = endpoints.MapControllers();
         if (requireAuthz)
         {
-            e.RequireAuthorization();
+            controllerEndpoints.RequireAuthorization();
         }
         // For example, "api/v1" resolves to HomeController.Index, and "api/v1/orders/get/5"
         // resolves to OrdersController.Get with id 5.
-        var r = endpoints.MapControllerRoute("default", "api/v1/{controller=Home}/{action=Index}/{id?}");
+        var defaultRoute = endpoints.MapControllerRoute("default", "api/v1/{controller=Home}/{action=Index}/{id?}");
         if (requireAuthz)
         {
-            r.RequireAuthorization();
+            defaultRoute.RequireAuthorization();
         }
         return endpoints;
     }

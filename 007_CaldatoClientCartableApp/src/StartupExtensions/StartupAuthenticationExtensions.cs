@@ -179,10 +179,8 @@ public static class StartupAuthenticationExtensions
                                                                                                                                      // the scheme "portal.local-5001". An OpenID
                                                                                                                                      // provider's configuration key must match this form
                                                                                                                                      // for its host.
-                                                                                                                                     var currentScheme =
-                                                                                                                                         context.Request.Host.Value
-                                                                                                                                                .Replace(":", "-");
-                                                                                                                                     return currentScheme;
+                                                                                                                                     return context.Request.Host.Value
+                                                                                                                                                   .Replace(":", "-");
                                                                                                                                  };
                                                                                             });
         }

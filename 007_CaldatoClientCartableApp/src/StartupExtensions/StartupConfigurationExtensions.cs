@@ -13,9 +13,9 @@ public static class StartupConfigurationExtensions
 {
     public static IHostBuilder ConfigureAppConfigurations(this IHostBuilder host)
     {
-        host.ConfigureAppConfiguration((a, builder) =>
+        host.ConfigureAppConfiguration((context, builder) =>
         {
-            var env = a.HostingEnvironment.EnvironmentName;
+            var env = context.HostingEnvironment.EnvironmentName;
             var config = builder.Build();
             var configurationSources = config.GetSection("Configuration:Sources").GetChildren();
             foreach (var configItem in configurationSources)
@@ -62,8 +62,7 @@ public static class StartupConfigurationExtensions
             parsed = parsed.GetProperty(arr[i]);
         }
 
-        var json = $"{tagRouteArr}{parsed}{tagRouteArrClose}";
-        return json;
+        return $"{tagRouteArr}{parsed}{tagRouteArrClose}";
     }
 
 
@@ -74,10 +73,9 @@ public static class StartupConfigurationExtensions
     /// <returns><see cref="Action{DbContextOptionsBuilder}" />.</returns>
     private static Action<DbContextOptionsBuilder> GetEntityFrameworkConfiguration(this IConfigurationSection configuration)
     {
-        var configurationSection = configuration;
-        var connectionString = configurationSection["Storage:ConnectionString"];
-        var storageType = configurationSection["Storage:Type"];
-        var storageScheme = configurationSection["Storage:Scheme"];
+        var connectionString = configuration["Storage:ConnectionString"];
+        var storageType = configuration["Storage:Type"];
+        var storageScheme = configuration["Storage:Scheme"];
         Action<DbContextOptionsBuilder> databaseStorage = option =>
         {
             if (storageType.ToLower() == "sql" || storageType.ToLower() == "sqlserver")

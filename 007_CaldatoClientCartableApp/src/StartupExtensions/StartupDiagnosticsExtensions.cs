@@ -189,8 +189,8 @@ public static class StartupDiagnosticsExtensions
             var correlationAccessor = app.ApplicationServices.GetRequiredService<ICorrelationContextAccessor>();
             var correlationId = correlationAccessor.CorrelationContext?.CorrelationId ?? Guid.NewGuid().ToString();
 
-            var context2 = app.ApplicationServices.GetRequiredService<IDiagnosticContext>();
-            context2.Set("X-Correlation-Id", correlationId);
+            var diagnosticContext = app.ApplicationServices.GetRequiredService<IDiagnosticContext>();
+            diagnosticContext.Set("X-Correlation-Id", correlationId);
             context.Response.Headers.Add("X-Correlation-Id", correlationId);
 
             using (LogContext.PushProperty("X-Correlation-Id", correlationId))
@@ -228,7 +228,7 @@ public static class StartupDiagnosticsExtensions
                 }
             }
 
-            context.Response.StatusCode = 200;
+            context.Response.StatusCode = StatusCodes.Status200OK;
             await context.Response.WriteAsync("OK");
         });
 

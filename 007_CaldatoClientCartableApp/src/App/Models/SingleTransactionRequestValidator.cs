@@ -45,9 +45,9 @@ namespace Caldato.Client.Cartable.App.App.Models
             var context = contextAccessor.HttpContext;
 
             // Blocks on the claim task; this claim also selects which RTGS cap key is read below.
-            var creditInfo = context.GetClaim("RtgsProcessor").Result;
+            var rtgsProcessor = context.GetClaim("RtgsProcessor").Result;
 
-            var processorApiVersion = creditInfo ?? configuration["PaymentOptions:rtgs:default-provider:version"];
+            var processorApiVersion = rtgsProcessor ?? configuration["PaymentOptions:rtgs:default-provider:version"];
 
 
             // A claim overrides configuration; caps are read once at construction, so they reflect

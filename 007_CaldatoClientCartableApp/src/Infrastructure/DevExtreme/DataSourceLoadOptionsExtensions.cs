@@ -13,9 +13,9 @@ public static class DataSourceLoadOptionsExtensions
         if (loadOptions.Filter == null)
             return;
 
-        foreach (var obj in loadOptions.Filter)
+        foreach (var item in loadOptions.Filter)
         {
-            if (obj is JArray jArray && jArray.Count == 3)
+            if (item is JArray jArray && jArray.Count == 3)
                 jArray[2] = jArray[2].ToString().Trim();
         }
     }

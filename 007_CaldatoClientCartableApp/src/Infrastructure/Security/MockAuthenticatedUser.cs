@@ -19,7 +19,6 @@ public class MockAuthenticatedUser : AuthenticationHandler<AuthenticationSchemeO
         var identity = new ClaimsIdentity(claims, Scheme.Name);
         var principal = new ClaimsPrincipal(identity);
         var ticket = new AuthenticationTicket(principal, Scheme.Name);
-        var result = await Task.FromResult(AuthenticateResult.Success(ticket));
-        return result;
+        return await Task.FromResult(AuthenticateResult.Success(ticket));
     }
 }

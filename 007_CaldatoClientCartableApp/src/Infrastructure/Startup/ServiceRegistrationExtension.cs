@@ -9,7 +9,7 @@ public static class ServiceRegistrationExtension
 {
     public static void AddServicesInAssembly(this IServiceCollection services, IConfiguration configuration, IHostEnvironment host)
     {
-        var sregs = typeof(Caldato.Client.Cartable.App.Startup).Assembly
+        var serviceRegistrations = typeof(Caldato.Client.Cartable.App.Startup).Assembly
             .DefinedTypes
             .Where(x => typeof(IServiceRegistration).IsAssignableFrom(x)
                         && !x.IsInterface
@@ -18,7 +18,7 @@ public static class ServiceRegistrationExtension
             .Cast<IServiceRegistration>()
             .ToList();
 
-        sregs.ForEach(svc => svc.Register(services, configuration, host));
+        serviceRegistrations.ForEach(registration => registration.Register(services, configuration, host));
 
         //Register all services implementing IAppStartup
         var appStartupInterfaceType = typeof(IAppStartup);

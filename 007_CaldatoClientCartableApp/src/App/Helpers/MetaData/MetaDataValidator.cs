@@ -43,19 +43,19 @@ namespace Caldato.Client.Cartable.App.App.Helpers.MetaData
 
         public static bool IsUniqueInCollection(IEnumerable<SingleTransactionRequest> transactions)
         {
-            var hs = new HashSet<string>();
+            var trackingIds = new HashSet<string>();
 
             // ReSharper disable once SimplifyLinqExpression
-            return !transactions.Select(x => x.TrackingId).Where(x => x.HasValue()).Any(x => !hs.Add(x));
+            return !transactions.Select(x => x.TrackingId).Where(x => x.HasValue()).Any(x => !trackingIds.Add(x));
         }
 
-        public static bool IsUniqueInCollection(IEnumerable<ApprovementStepDto> transactions)
+        public static bool IsUniqueInCollection(IEnumerable<ApprovementStepDto> steps)
         {
-            var hs = new HashSet<string>();
+            var userIds = new HashSet<string>();
 
             // Steps without a UserId are skipped, so several unassigned steps still pass;
             // HashSet.Add returns false on a repeat user and All stops there.
-            return transactions.All(x => !x.UserId.HasValue() || hs.Add(x.UserId));
+            return steps.All(x => !x.UserId.HasValue() || userIds.Add(x.UserId));
         }
     }
 

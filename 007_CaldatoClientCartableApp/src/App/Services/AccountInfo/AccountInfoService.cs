@@ -21,8 +21,6 @@ public class AccountInfoService : IAccountInfoService
             await httpClient.GetFromJsonAsync<AccountInfoResult>($"/api/v1/DepositApi/deposit/{ibanNumber}");
 
         // Only the first matching deposit is returned; an empty list gives null.
-        var depositBean = depositInfo.Result.DepositBeans.FirstOrDefault();
-
-        return depositBean;
+        return depositInfo.Result.DepositBeans.FirstOrDefault();
     }
 }

@@ -84,9 +84,8 @@ namespace Caldato.Client.Cartable.App.App.Services.Identity.Stores
         {
             // Runs synchronously despite the async signature, so the token is not observed and the
             // query blocks the calling thread.
-            var list = dbContext.UserClaims.Where(x => x.UserId == user.Id).Select(x => new Claim(x.ClaimType, x.ClaimValue))
+            return dbContext.UserClaims.Where(x => x.UserId == user.Id).Select(x => new Claim(x.ClaimType, x.ClaimValue))
                 .ToList();
-            return list;
         }
 
         public override async Task AddClaimsAsync(AppUser user, IEnumerable<Claim> claims, CancellationToken cancellationToken
