@@ -10,5 +10,5 @@ dotnet build BackEnd.sln -c Release
 bash scripts/outside-services.sh Release
 
 # banks.json is read relative to the working directory, so the program runs from beside Program.cs.
-cd 007_CaldatoClientCartableApp/src
+cd Caldato.Client.Cartable.App/src
 ASPNETCORE_ENVIRONMENT=Production exec dotnet ../bin/Release/net10.0/Caldato.Client.Cartable.App.dll

@@ -56,11 +56,11 @@ public class AppFactory : WebApplicationFactory<Program>
     private static string FindSourceDirectory()
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "007_CaldatoClientCartableApp")))
+        while (!Directory.Exists(Path.Combine(dir.FullName, "Caldato.Client.Cartable.App")))
         {
             dir = dir.Parent;
         }
 
-        return Path.Combine(dir.FullName, "007_CaldatoClientCartableApp", "src");
+        return Path.Combine(dir.FullName, "Caldato.Client.Cartable.App", "src");
     }
 }
